@@ -1,0 +1,10 @@
+namespace OverStore.Configuration.Validation
+{
+    /// <summary>
+    /// Lets a configuration report its errors before components are created.
+    /// </summary>
+    public interface ISupportValidation
+    {
+        ValidationResult Validate();
+    }
+}

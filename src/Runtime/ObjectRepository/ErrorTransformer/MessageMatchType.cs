@@ -1,0 +1,12 @@
+namespace OverStore.Runtime.ObjectRepository.ErrorTransformer
+{
+    /// <summary>
+    /// How an error message is matched against a pattern.
+    /// </summary>
+    public enum MessageMatchType
+    {
+        MessageContainsPattern,
+        PatternEqualsMessage,
+        MessageMatchRegexPattern
+    }
+}
