@@ -2,7 +2,6 @@ namespace OverStore.Configuration
 {
     using System;
     using System.Collections.Generic;
-    using Logger;
     using ObjectRepository;
     using ObjectRepository.Accessors;
     using Runtime.Configuration;

@@ -7,7 +7,7 @@ namespace OverStore.Runtime.Storage
     /// <summary>
     /// Runs commands against the database and opens operation scopes over it.
     /// </summary>
-    public interface IDataStorage : IRuntimeComponent
+    public interface IDataStorage : IRuntimeComponent, System.IDisposable
     {
         SqlFormatting SqlFormatting { get; }
 

@@ -2,22 +2,22 @@ using System;
 
 namespace OverStore.Exceptions
 {
-	public sealed class PersistentOperationFailedException : Exception
+	public sealed class PersistenceOperationFailedException : Exception
 	{
 		/// <summary>
 		/// The message falls back to the base Exception default.
 		/// </summary>
-		public PersistentOperationFailedException()
+		public PersistenceOperationFailedException()
 		{
 		}
 
 
-		public PersistentOperationFailedException(string message)
+		public PersistenceOperationFailedException(string message)
 				: base(message)
 		{
 		}
 
-		public PersistentOperationFailedException(string message, Exception innerException)
+		public PersistenceOperationFailedException(string message, Exception innerException)
 				: base(message, innerException)
 		{
 		}
@@ -25,7 +25,7 @@ namespace OverStore.Exceptions
 		/// <summary>
 		/// Wraps a cause under a fixed message, so the details live only in the inner exception.
 		/// </summary>
-		public PersistentOperationFailedException(Exception ex)
+		public PersistenceOperationFailedException(Exception ex)
 				: base("Persisten Operation failed. See inner exception for details.", ex)
 		{
 		}
