@@ -2,6 +2,8 @@ namespace OverStore.Configuration
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
+    using Exceptions.Configuration;
     using ObjectRepository;
     using ObjectRepository.Accessors;
     using Runtime.Configuration;
@@ -29,6 +31,20 @@ namespace OverStore.Configuration
             if (this.Repositories == null) this.Repositories = new List<IComponentConfiguration<IRepositoryBase>>();
             this.Repositories.Add(repository);
             return this;
+        }
+
+        protected override IDataStorage CreateDataStorage(IOverStoreContext context)
+        {
+            if (this.DataStorage == null) throw this.ConfigurationException("Data storage is missing.");
+            return this.DataStorage.CreateComponent(context);
+        }
+
+        /// <summary>
+        /// A missing list means no repositories.
+        /// </summary>
+        protected override IEnumerable<IComponentConfiguration<IRepositoryBase>> GetRepositories()
+        {
+            return this.Repositories ?? Enumerable.Empty<IComponentConfiguration<IRepositoryBase>>();
         }
     }
 }
