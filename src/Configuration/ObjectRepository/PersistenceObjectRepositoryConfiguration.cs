@@ -5,7 +5,6 @@ using OverStore.Configuration.Validation;
 using OverStore.Exceptions.Configuration;
 using OverStore.Runtime.ObjectRepository;
 using OverStore.Runtime.OverStoreContext;
-using OverStore.Runtime.TransientContext;
 using OverStore.Runtime.ObjectRepository.ChangesTracker;
 using OverStore.Runtime.ObjectRepository.CommandSet;
 using OverStore.Runtime.ObjectRepository.Depot;

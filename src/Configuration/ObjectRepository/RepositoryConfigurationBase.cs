@@ -2,7 +2,6 @@ using OverStore.Configuration.Validation;
 using OverStore.Exceptions.Configuration;
 using OverStore.Runtime.ObjectRepository;
 using OverStore.Runtime.OverStoreContext;
-using OverStore.Runtime.TransientContext;
 using OverStore.Runtime.ObjectRepository.DeferredLoader;
 using OverStore.Runtime.ObjectRepository.CallbackManager;
 

@@ -1,23 +1,26 @@
 using System;
 using System.Diagnostics;
+using System.Numerics;
 
-namespace OverStore.Runtime.Repository.ObjectRepository.Depot.IdentifierGenerator
+namespace OverStore.Runtime.ObjectRepository.Depot.IdentifierGenerator
 {
     /// <summary>
     /// Реализует генератор идентификаторов, значения которых генерируются последовательно.
     /// </summary>
     /// <typeparam name="TInstance"></typeparam>
-    public sealed class SequentialGenerator<TInstance> : IIdentifierGenerator<TInstance, int>, IRuntimeComponent
+    /// <typeparam name="TIdentifier">Numeric identifier type.</typeparam>
+    public sealed class SequentialGenerator<TInstance, TIdentifier> : IIdentifierGenerator<TInstance, TIdentifier>, IRuntimeComponent
         where TInstance : class
+        where TIdentifier : INumber<TIdentifier>
     {
         /// <summary>
         /// Holds the last identifier handed out, not the next one.
         /// </summary>
-        private int _CurrentValue;
-        private readonly int _Increment;
+        private TIdentifier _CurrentValue;
+        private readonly TIdentifier _Increment;
 
         /// <summary>
-        /// Создет экземпляр класса <see cref="SequentialGenerator{TInstance}"/>
+        /// Создет экземпляр класса <see cref="SequentialGenerator{TInstance,TIdentifier}"/>
         /// </summary>
         /// <param name="startingValue">
         /// Начальное значение идентификатора.
@@ -35,10 +38,10 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot.IdentifierGenerato
         /// Значения инкремента отрицательны позволяют генерировать идентификаторы обратной последовательности.
         /// </para>
         /// </remarks>
-        public SequentialGenerator(int startingValue, int increment)
+        public SequentialGenerator(TIdentifier startingValue, TIdentifier increment)
         {
             // A zero increment would hand out the same identifier every time.
-            if (increment == 0) 
+            if (TIdentifier.IsZero(increment)) 
                 throw new ArgumentOutOfRangeException("Increment can't be zero.");
 
             this._CurrentValue = startingValue;
@@ -50,12 +53,12 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot.IdentifierGenerato
         /// </summary>
         /// <param name="instance">Экземпляр для которого генерируетя идентификатор.</param>
         /// <returns>Сгенерированный идентификатор.</returns>
-        public int NextIdentifier(TInstance instance)
+        public TIdentifier NextIdentifier(TInstance instance)
         {
             Debug.Assert(instance != null, "Generates identifier for null instance.");
 
             // The value is increased before it is returned. For example, starting at 0 with
-            // increment 1 yields 1, 2, 3. This is unchecked int arithmetic, so passing
+            // increment 1 yields 1, 2, 3. This is unchecked arithmetic, so passing
             // int.MaxValue wraps to a negative value.
             this._CurrentValue += this._Increment;
 

@@ -3,14 +3,14 @@ using System.Diagnostics.CodeAnalysis;
 using OverStore.Configuration.Validation;
 using OverStore.Exceptions.Configuration;
 using OverStore.Runtime.OverStoreContext;
-using OverStore.Runtime.Repository.ObjectRepository.Depot.IdentifierGenerator;
+using OverStore.Runtime.ObjectRepository.Depot.IdentifierGenerator;
 
-namespace OverStore.Configuration.Repository.ObjectRepository.Depot.IdentifierGenerator
+namespace OverStore.Configuration.ObjectRepository.Depot.IdentifierGenerator
 {
     [SuppressMessage("Microsoft.Design", "CA1020:AvoidNamespacesWithFewTypes",
         Justification = "Pending")]
     public sealed class DelegateGeneratorConfiguration<TInstance, TIdentifier>
-        : IComponentConfiguration<IdentifierGenerator<TInstance, TIdentifier>>, ISupportValidation
+        : IComponentConfiguration<IIdentifierGenerator<TInstance, TIdentifier>>, ISupportValidation
         where TInstance : class
     {
         public Func<TInstance, TIdentifier, TIdentifier> NextIdentifierFunc { get; set; }
@@ -20,13 +20,13 @@ namespace OverStore.Configuration.Repository.ObjectRepository.Depot.IdentifierGe
         /// </summary>
         public TIdentifier StartingValue { get; set; }
 
-        #region IComponentConfiguration<IdentifierGenerator<TInstance,TIdentifier>> Members
+        #region IComponentConfiguration<IIdentifierGenerator<TInstance,TIdentifier>> Members
 
         /// <summary>
         /// The context is checked but not used. Missing NextIdentifierFunc throws here, while
         /// Validate reports the same fault as an error without throwing.
         /// </summary>
-        public IdentifierGenerator<TInstance, TIdentifier> CreateComponent(IOverStoreContext context)
+        public IIdentifierGenerator<TInstance, TIdentifier> CreateComponent(IOverStoreContext context)
         {
             if (context == null)
                 throw new ArgumentNullException("context");

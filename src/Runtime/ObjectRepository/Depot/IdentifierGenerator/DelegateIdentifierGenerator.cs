@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace OverStore.Runtime.Repository.Depot.IdentifierGenerator
+namespace OverStore.Runtime.ObjectRepository.Depot.IdentifierGenerator
 {
     ///<summary>
     /// Identifier generator that uses a function to determine successive identifier value for the given instance.
@@ -13,7 +13,7 @@ namespace OverStore.Runtime.Repository.Depot.IdentifierGenerator
     ///</remarks>
     ///<typeparam name="TInstance">The instance type of identification - identifier pairs.</typeparam>
     ///<typeparam name="TIdentifier">The identifier type of identification - identifier pairs.</typeparam>
-    public sealed class FunctionalGenerator<TInstance, TIdentifier> : IIdentifierGenerator<TInstance, TIdentifier>
+    public sealed class DelegateIdentifierGenerator<TInstance, TIdentifier> : IIdentifierGenerator<TInstance, TIdentifier>
         where TInstance : class
     {
         /// <summary>
@@ -24,11 +24,11 @@ namespace OverStore.Runtime.Repository.Depot.IdentifierGenerator
         private readonly Func<TInstance, TIdentifier, TIdentifier> _NextIdentifier;
 
         ///<summary>
-        /// Initializes a new instance of the <see cref="FunctionalGenerator{TInstance,TIdentifier}" /> class.
+        /// Initializes a new instance of the <see cref="DelegateIdentifierGenerator{TInstance,TIdentifier}" /> class.
         ///</summary>
         ///<param name="nextIdentifierFunc">The predicate, which generates a next identifier from the passed argument.</param>
         ///<param name="startingValue">The value of the current identifier to be used as the input for <c>NextIdentifierFunc</c> generation function.</param>
-        public FunctionalGenerator(Func<TInstance, TIdentifier, TIdentifier> nextIdentifierFunc, TIdentifier startingValue)
+        public DelegateIdentifierGenerator(Func<TInstance, TIdentifier, TIdentifier> nextIdentifierFunc, TIdentifier startingValue)
         {
             if (nextIdentifierFunc == null) throw new ArgumentNullException("nextIdentifierFunc");
             _NextIdentifier = nextIdentifierFunc;

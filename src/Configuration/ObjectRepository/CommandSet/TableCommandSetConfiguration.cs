@@ -1,17 +1,16 @@
 using System;
 using System.Data;
 using System.Linq;
-using OverStore.Configuration.Internal;
 using OverStore.Configuration.Validation;
 using OverStore.Exceptions.Configuration;
 using OverStore.Runtime.Logger;
 using OverStore.Runtime.OverStoreContext;
-using OverStore.Runtime.Repository.ObjectRepository.CommandSet;
+using OverStore.Runtime.ObjectRepository.CommandSet;
 using OverStore.Runtime.Storage;
 using OverStore.Sql;
 using OverStore.Sql.TableSchema;
 
-namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
+namespace OverStore.Configuration.ObjectRepository.CommandSet
 {
 	/// <summary>
 	/// Configuration of Table CommandSet
@@ -105,7 +104,7 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 			if (!string.IsNullOrEmpty(TableSchema.TypeDiscriminatorColumnName))
 				if (!TableSchema.Columns.Any(c => comparer.Equals(c.Name, TableSchema.TypeDiscriminatorColumnName))) throw this.ConfigurationException("Type descriminator column name set but is not found in table schema columns.");
 
-			var set = new OverStore.Runtime.Repository.ObjectRepository.CommandSet.CommandSet
+			var set = new OverStore.Runtime.ObjectRepository.CommandSet.CommandSet
 			{
 				SelectCommand = (CustomSelect != null) ? CustomSelect.CreateComponent(context) : CreateSelectCommand(context.Logger),
 				InsertCommand = (CustomInsert != null) ? CustomInsert.CreateComponent(context) : CreateInsertCommand(context.Logger),
@@ -169,7 +168,7 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 			return new AdoNetCommand(
 				stmt, commandType: CommandType.Text,
 			    parameters: TableSqlBuilder.KeyColumns(TableSchema).Select(c => ParameterFromColumn(c, c.OriginalIdentifierName)),
-			    resultType:AdoCommandResultType.DataReaderResultSet,  
+			    resultGettingType:AdoCommandResultType.DataReaderResultSet,  
 			    logger:logger
 			);
 		}
@@ -179,7 +178,7 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 			return new AdoNetCommand(
 				updateStatement, commandType:CommandType.Text, 
 				parameters: TableSchema.Columns.Select(c => ParameterFromColumn(c, c.ResultSetName)).Concat(TableSqlBuilder.KeyColumns(TableSchema).Select(c => ParameterFromColumn(c, c.OriginalIdentifierName))),
-			    resultType: AdoCommandResultType.OutputParameters, 
+			    resultGettingType: AdoCommandResultType.OutputParameters, 
 			    logger: logger
 			);
 		}
@@ -199,7 +198,7 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 					return new AdoNetCommand(
 						insertStatement, commandType: CommandType.Text,
 					    parameters: TableSchema.Columns.Select(c => ParameterFromColumn(c, c.ResultSetName)).Concat(TableSqlBuilder.KeyColumns(TableSchema).Select(c => ParameterFromColumn(c, c.OriginalIdentifierName))).ToList(),
-					    resultType: AdoCommandResultType.OutputParameters, 
+					    resultGettingType: AdoCommandResultType.OutputParameters, 
 					    logger: logger
 					);
 				}
@@ -211,14 +210,14 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 					    parameters: TableSchema.Columns.Select(c => ParameterFromColumn(c, c.ResultSetName))
 							.Concat(TableSqlBuilder.KeyColumns(TableSchema)
 							.Select(c => ParameterFromColumn(c, c.OriginalIdentifierName))).ToList(),
-					    resultType: AdoCommandResultType.OutputParameters, 
+					    resultGettingType: AdoCommandResultType.OutputParameters, 
 					    logger: logger
 					);
 					var lastIdentity = new AdoNetCommand(
 						TableSqlBuilder.CreateSelectLastIdentity(TableSchema, SqlFormatting),
 					    commandType: CommandType.Text, 
 					    parameters: Enumerable.Empty<AdoNetParameter>(),
-					    resultType: AdoCommandResultType.DataReaderResultSet, 
+					    resultGettingType: AdoCommandResultType.DataReaderResultSet, 
 					    logger: logger
 					);
 					// Without composite commands the insert and identity select run separately;
@@ -235,7 +234,7 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 				    parameters:TableSchema.Columns.Select(c => ParameterFromColumn(c, c.ResultSetName))
 						.Concat(TableSqlBuilder.KeyColumns(TableSchema)
 						.Select(c => ParameterFromColumn(c, c.OriginalIdentifierName))).ToList(),
-				    resultType: AdoCommandResultType.OutputParameters, 
+				    resultGettingType: AdoCommandResultType.OutputParameters, 
 				    logger: logger
 				);
 			}
@@ -247,7 +246,7 @@ namespace OverStore.Configuration.Repository.ObjectRepository.CommandSet
 				stmt, commandType: CommandType.Text,
 			    parameters: TableSqlBuilder.KeyColumns(TableSchema).Select(c => ParameterFromColumn(c, c.OriginalIdentifierName))
 					.Concat(TableSchema.Columns.Where(c => c.ColumnType == ColumnType.RowVersion).Select(c => ParameterFromColumn(c, c.ResultSetName))),
-			    resultType:AdoCommandResultType.OutputParameters, 
+			    resultGettingType:AdoCommandResultType.OutputParameters, 
 			    logger: logger
 			);
 		}

@@ -1,4 +1,4 @@
-namespace OverStore.Runtime.Repository.ObjectRepository.CommandSet
+namespace OverStore.Runtime.ObjectRepository.CommandSet
 {
 	/// <summary>
 	/// Plain holder for the four storage commands; any of them may be left null and nothing here

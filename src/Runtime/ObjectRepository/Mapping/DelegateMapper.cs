@@ -5,24 +5,24 @@ using System.Reflection;
 using OverStore.Runtime.PersistenceServiceProvider;
 using OverStore.Runtime.Storage;
 
-namespace OverStore.Runtime.Mapping
+namespace OverStore.Runtime.ObjectRepository.Mapping
 {
   /// <summary>
   /// Mapper built from two delegates: one reads a named value from an instance, the other writes a
   /// record into an instance.
   /// </summary>
-  public sealed class DelegateMapper<TInstance> : Mapper<TInstance>
+  public sealed class DelegateMapper<TInstance> : IMapper<TInstance>
     where TInstance : class
   {
-    private readonly Func<TInstance, string, IPersistenceServiceProvider, object>
+    private readonly Func<TInstance, string, IRegistry, object>
       _GetObjectDataFunction;
 
-    private readonly Action<TypedRecord, TInstance, IPersistenceServiceProvider>
+    private readonly Action<TypedRecord, TInstance, IRegistry>
       _ApplyObjectDataFunction;
 
     public DelegateMapper(
-      Func<TInstance, string, IPersistenceServiceProvider, object> getObjectDataFunction,
-      Action<TypedRecord, TInstance, IPersistenceServiceProvider> applyObjectData)
+      Func<TInstance, string, IRegistry, object> getObjectDataFunction,
+      Action<TypedRecord, TInstance, IRegistry> applyObjectData)
     {
       if (ReferenceEquals(getObjectDataFunction, null))
         throw new ArgumentNullException("getObjectDataFunction");
@@ -40,15 +40,15 @@ namespace OverStore.Runtime.Mapping
     {
       private readonly TInstance _Instance;
       private readonly DelegateMapper<TInstance> _Mapper;
-      private readonly IPersistenceServiceProvider _Provider;
+      private readonly IRegistry _Registry;
 
       [DebuggerStepThrough]
       public InternalRecord(TInstance instance, DelegateMapper<TInstance> mapper,
-         IPersistenceServiceProvider provider)
+         IRegistry registry)
       {
         _Instance = instance;
         _Mapper = mapper;
-        _Provider = provider;
+        _Registry = registry;
       }
 
       public override bool TryGetValue(string name, out object result)
@@ -56,7 +56,7 @@ namespace OverStore.Runtime.Mapping
         try
         {
           result =
-            _Mapper._GetObjectDataFunction.Invoke(_Instance, name, _Provider);
+            _Mapper._GetObjectDataFunction.Invoke(_Instance, name, _Registry);
           // Missing.Value from the delegate signals "no such field" and reports false, unlike
           // null, which counts as a present value.
           if (ReferenceEquals(result, Missing.Value))
@@ -79,18 +79,18 @@ namespace OverStore.Runtime.Mapping
     /// Returns a view over the live instance, so later changes to it show in values read
     /// afterwards.
     /// </summary>
-    public override Record GetObjectData(TInstance instance,
-      IPersistenceServiceProvider provider)
+    public IRecord GetObjectData(TInstance instance,
+      IRegistry registry)
     {
-      return new InternalRecord(instance, this, provider);
+      return new InternalRecord(instance, this, registry);
     }
 
-    public override void ApplyObjectData(TypedRecord data, TInstance result,
-      IPersistenceServiceProvider provider)
+    public void ApplyObjectData(TypedRecord data, TInstance result,
+      IRegistry registry)
     {
       try
       {
-        _ApplyObjectDataFunction.Invoke(data, result, provider);
+        _ApplyObjectDataFunction.Invoke(data, result, registry);
       }
       catch (Exception e)
       {

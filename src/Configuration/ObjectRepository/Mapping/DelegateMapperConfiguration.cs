@@ -1,22 +1,22 @@
 using System;
-using OverStore.Runtime.Mapping;
+using OverStore.Runtime.ObjectRepository.Mapping;
 using OverStore.Exceptions.Configuration;
 using OverStore.Runtime.PersistenceServiceProvider;
 using OverStore.Runtime.OverStoreContext;
 using OverStore.Runtime.Storage;
 
-namespace OverStore.Configuration.Mapping
+namespace OverStore.Configuration.ObjectRepository.Mapping
 {
 	/// <summary>
 	/// Builds a mapper from two delegates, one reading a named value from an instance and one
 	/// applying a record back onto an instance.
 	/// </summary>
-	public sealed class DelegateMapperConfiguration<TInstance> : IComponentConfiguration<Mapper<TInstance>>
+	public sealed class DelegateMapperConfiguration<TInstance> : IComponentConfiguration<IMapper<TInstance>>
 		where TInstance : class
 	{
 		#region HAS - Get Object Data Function
-		private Func<TInstance, String, IPersistenceServiceProvider, Object> fGetObjectDataFunction;
-		public Func<TInstance, String, IPersistenceServiceProvider, Object> GetObjectDataFunction
+		private Func<TInstance, String, IRegistry, Object> fGetObjectDataFunction;
+		public Func<TInstance, String, IRegistry, Object> GetObjectDataFunction
 		{
 			get { return fGetObjectDataFunction; }
 			set { fGetObjectDataFunction = value; }
@@ -24,8 +24,8 @@ namespace OverStore.Configuration.Mapping
 		#endregion
 		
 		#region HAS - Apply Object Data Function
-		private Action<TypedRecord, TInstance, IPersistenceServiceProvider> fApplyObjectDataFunction;
-		public Action<TypedRecord, TInstance, IPersistenceServiceProvider> ApplyObjectDataFunction
+		private Action<TypedRecord, TInstance, IRegistry> fApplyObjectDataFunction;
+		public Action<TypedRecord, TInstance, IRegistry> ApplyObjectDataFunction
 		{
 			get { return fApplyObjectDataFunction; }
 			set { fApplyObjectDataFunction = value; }
@@ -37,7 +37,7 @@ namespace OverStore.Configuration.Mapping
 		/// Both delegates must be set before creation; a missing one raises a configuration
 		/// exception naming which delegate is absent.
 		/// </summary>
-		public Mapper<TInstance> CreateComponent ( IOverStoreContext context )
+		public IMapper<TInstance> CreateComponent ( IOverStoreContext context )
 		{
 			if ( Object.ReferenceEquals ( context, null ) )
 				throw new ArgumentNullException ( "context" );
