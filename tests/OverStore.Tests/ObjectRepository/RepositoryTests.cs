@@ -32,14 +32,16 @@ namespace OverStore.Tests.ObjectRepository
 
     public class RepositoryTests : IDisposable
     {
-        private readonly TestDatabase _Database = new TestDatabase(@"
+        internal const string Schema = @"
             CREATE TABLE Person (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL UNIQUE);
             CREATE TABLE Tag (Code TEXT PRIMARY KEY, Title TEXT);
             CREATE TABLE Audit (Action TEXT);
             CREATE TRIGGER PersonUpdated AFTER UPDATE ON Person BEGIN INSERT INTO Audit VALUES ('update'); END;
             CREATE TRIGGER PersonInserted AFTER INSERT ON Person BEGIN INSERT INTO Audit VALUES ('insert'); END;
             INSERT INTO Person (Id, Name) VALUES (1, 'Ann'), (2, 'Bob');
-            DELETE FROM Audit;");
+            DELETE FROM Audit;";
+
+        private readonly TestDatabase _Database = new TestDatabase(Schema);
 
         private readonly IPersistenceSessionFactory _Factory;
 
@@ -58,7 +60,7 @@ namespace OverStore.Tests.ObjectRepository
             _Database.Dispose();
         }
 
-        private static AdoNetCommandConfiguration Command(string sql, AdoCommandResultType resultType, params string[] parameters)
+        internal static AdoNetCommandConfiguration Command(string sql, AdoCommandResultType resultType, params string[] parameters)
         {
             return new AdoNetCommandConfiguration
             {
@@ -72,7 +74,7 @@ namespace OverStore.Tests.ObjectRepository
         /// Hand-written commands; the database generates the identifier, and new instances get
         /// negative temporary ones.
         /// </summary>
-        private static PersistenceObjectRepositoryConfiguration<Person, int> PersonRepository()
+        internal static PersistenceObjectRepositoryConfiguration<Person, int> PersonRepository()
         {
             return new PersistenceObjectRepositoryConfiguration<Person, int>
             {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using OverStore.Runtime.Storage;
 using OverStore.Exceptions;
 using OverStore.Runtime.Logger;
-using OverStore.Runtime.IdentifierProvider;
+using OverStore.Runtime.ObjectRepository.IdentifierProvider;
 using OverStore.Runtime.PersistenceServiceProvider;
 using System.Diagnostics;
 
-namespace OverStore.Runtime.ObjectReader
+namespace OverStore.Runtime.ObjectRepository.Reader
 {
 	/// <summary>
 	/// Re-runnable query result: each enumeration creates a new enumerator that runs the command
@@ -25,7 +25,7 @@ namespace OverStore.Runtime.ObjectReader
 		readonly IIdentifierProvider<TIdentifier> IdentifierProvider;
 		#endregion
 		#region HAS - Parameters
-		readonly Record Parameters;
+		readonly IRecord Parameters;
 		#endregion
 		#region HAS - Use ResultsetForConstruction
 		readonly bool UseResultsetForConstruction;
@@ -40,7 +40,7 @@ namespace OverStore.Runtime.ObjectReader
 		#region CTOR
 		public ResultSetEnumerable ( ICommand readCommand,
 		                             IDataStorage storage,
-		                             Record parameters,
+		                             IRecord parameters,
 		                             IIdentifierProvider<TIdentifier> identifierProvider,
 		                             ILogger logger,
 		                             bool useResultSetForConstruction,

@@ -4,10 +4,10 @@ using OverStore.Runtime.Storage;
 using System.Globalization;
 using OverStore.Exceptions;
 using OverStore.Runtime.Logger;
-using OverStore.Runtime.IdentifierProvider;
+using OverStore.Runtime.ObjectRepository.IdentifierProvider;
 using OverStore.Runtime.PersistenceServiceProvider;
 
-namespace OverStore.Runtime.ObjectReader
+namespace OverStore.Runtime.ObjectRepository.Reader
 {
 	/// <summary>
 	/// Lazily reads a command's result set and turns each row into an instance through the
@@ -25,7 +25,7 @@ namespace OverStore.Runtime.ObjectReader
 		readonly IIdentifierProvider<TIdentifier> IdentifierProvider;
 		#endregion
 		#region HAS - Parameters
-		readonly Record Parameters;
+		readonly IRecord Parameters;
 		#endregion
 		#region HAS - Use ResultSet For Construction
 		readonly bool UseResultsetForConstruction;
@@ -44,7 +44,7 @@ namespace OverStore.Runtime.ObjectReader
 		#region CTOR
 		public ResultSetEnumerator ( ICommand readCommand,
 		                            IDataStorage storage,
-		                            Record parameters,
+		                            IRecord parameters,
 		                            IIdentifierProvider<TIdentifier> identifierProvider,
 		                            ILogger logger,
 		                            bool useResultSetForConstruction,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using OverStore.Exceptions;
 
-namespace OverStore.Runtime.Repository.ObjectRepository.ErrorTransformer
+namespace OverStore.Runtime.ObjectRepository.ErrorTransformer
 {
     /// <summary>
     /// Uses a collection of <see cref="MatchCase"/> to transform error.
