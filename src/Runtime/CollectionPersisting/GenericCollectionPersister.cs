@@ -33,6 +33,7 @@ namespace OverStore.Runtime.CollectionPersisting
             if (ReferenceEquals(operationScopeManager, null)) throw new ArgumentNullException("operationScopeManager");
             _OperationScopeManager = operationScopeManager;
             _Provider = provider;
+            _OperationScopeManager.ScopeExited += OnScopeCompleted;
         }
 
         /// <summary>

@@ -10,9 +10,7 @@ using OverStore.Configuration.ObjectRepository;
 using OverStore.Configuration.ObjectRepository.Attacher;
 using OverStore.Configuration.ObjectRepository.CallbackManager;
 using OverStore.Configuration.ObjectRepository.ErrorTransformer;
-using OverStore.Configuration.ObjectRepository.IdentifierProvider;
 using OverStore.Configuration.ObjectRepository.Mapping;
-using OverStore.Configuration.ObjectRepository.Reader;
 using OverStore.Configuration.Storage;
 using OverStore.Exceptions;
 using OverStore.Runtime;
@@ -78,35 +76,10 @@ namespace OverStore.Tests.ObjectRepository
                 .CreateSession();
         }
 
-        private static DelegateIdentifierProviderConfiguration<int> IdColumn()
-        {
-            return new DelegateIdentifierProviderConfiguration<int> { ProvideIdentifier = r => (int)r.GetInt64("Id") };
-        }
-
         [Fact]
         public void ReadersReturnTrackedInstancesForTheirRows()
         {
-            var repository = RepositoryTests.PersonRepository();
-            repository.ParameterlessReader = new ParameterlessReaderConfiguration<Person, int>
-            {
-                ReadCommand = RepositoryTests.Command("SELECT Id, Name FROM Person ORDER BY Id", AdoCommandResultType.DataReaderResultSet),
-                IdentifierProvider = IdColumn()
-            };
-            repository.ParameterizedReaders = new[]
-            {
-                new ParameterizedReaderConfiguration<Person, int, NameFilter>
-                {
-                    ReadCommand = RepositoryTests.Command("SELECT Id FROM Person WHERE Name LIKE @Name", AdoCommandResultType.DataReaderResultSet, "Name"),
-                    ParameterMapper = new DelegateMapperConfiguration<NameFilter>
-                    {
-                        GetObjectDataFunction = (f, name, registry) => name == "Name" ? f.Prefix + "%" : Missing.Value,
-                        ApplyObjectDataFunction = (data, f, registry) => { }
-                    },
-                    IdentifierProvider = IdColumn(),
-                    UseResultSetForObjectConstruction = false
-                }
-            };
-            using (var session = Session(repository))
+            using (var session = Session(RepositoryTests.PersonRepository()))
             {
                 var bob = session.GetByIdentifier<Person, int>(2);
                 bob.Name = "Changed";

@@ -9,7 +9,9 @@ using OverStore.Configuration.ObjectRepository.ChangesTracker;
 using OverStore.Configuration.ObjectRepository.CommandSet;
 using OverStore.Configuration.ObjectRepository.Depot;
 using OverStore.Configuration.ObjectRepository.Depot.IdentifierGenerator;
+using OverStore.Configuration.ObjectRepository.IdentifierProvider;
 using OverStore.Configuration.ObjectRepository.Mapping;
+using OverStore.Configuration.ObjectRepository.Reader;
 using OverStore.Configuration.Storage;
 using OverStore.Runtime;
 using OverStore.Runtime.Storage;
@@ -102,8 +104,32 @@ namespace OverStore.Tests.ObjectRepository
                     CustomUpdate = Command("UPDATE Person SET Name = @Name WHERE Id = @Id", AdoCommandResultType.OutputParameters, "Id", "Name"),
                     CustomDelete = Command("DELETE FROM Person WHERE Id = @Id", AdoCommandResultType.OutputParameters, "Id"),
                 },
-                ChangesTracker = new DelegateChangesTrackerConfiguration<Person, int, string> { GetStateFunc = p => p.Name }
+                ChangesTracker = new DelegateChangesTrackerConfiguration<Person, int, string> { GetStateFunc = p => p.Name },
+                ParameterlessReader = new ParameterlessReaderConfiguration<Person, int>
+                {
+                    ReadCommand = Command("SELECT Id, Name FROM Person ORDER BY Id", AdoCommandResultType.DataReaderResultSet),
+                    IdentifierProvider = IdColumn()
+                },
+                ParameterizedReaders = new[]
+                {
+                    new ParameterizedReaderConfiguration<Person, int, NameFilter>
+                    {
+                        ReadCommand = Command("SELECT Id FROM Person WHERE Name LIKE @Name ORDER BY Id", AdoCommandResultType.DataReaderResultSet, "Name"),
+                        ParameterMapper = new DelegateMapperConfiguration<NameFilter>
+                        {
+                            GetObjectDataFunction = (f, name, registry) => name == "Name" ? f.Prefix + "%" : Missing.Value,
+                            ApplyObjectDataFunction = (data, f, registry) => { }
+                        },
+                        IdentifierProvider = IdColumn(),
+                        UseResultSetForObjectConstruction = false
+                    }
+                }
             };
+        }
+
+        internal static DelegateIdentifierProviderConfiguration<int> IdColumn()
+        {
+            return new DelegateIdentifierProviderConfiguration<int> { ProvideIdentifier = r => (int)r.GetInt64("Id") };
         }
 
         /// <summary>
