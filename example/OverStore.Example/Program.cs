@@ -4,13 +4,6 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
 using OverStore.Configuration.Builder.Fluent;
-using OverStore.Configuration.ObjectRepository;
-using OverStore.Configuration.ObjectRepository.ChangesTracker;
-using OverStore.Configuration.ObjectRepository.CommandSet;
-using OverStore.Configuration.ObjectRepository.Depot;
-using OverStore.Configuration.ObjectRepository.Depot.IdentifierGenerator;
-using OverStore.Configuration.ObjectRepository.Mapping;
-using OverStore.Configuration.Storage;
 using OverStore.Runtime.Storage;
 
 namespace OverStore.Example
@@ -23,11 +16,6 @@ namespace OverStore.Example
 
     public static class Program
     {
-        private static AdoNetCommandConfiguration Command(string sql, AdoCommandResultType resultType, params AdoNetParameter[] parameters)
-        {
-            return new AdoNetCommandConfiguration { Sql = sql, ResultType = resultType, Parameters = parameters };
-        }
-
         public static void Main()
         {
             var file = Path.Combine(Path.GetTempPath(), "overstore-example.db");
@@ -43,39 +31,31 @@ namespace OverStore.Example
                 }
             }
 
-            var id = new AdoNetParameter("Id", false, DbType.Int32);
-            var title = new AdoNetParameter("Title", false, DbType.String);
-            var books = new PersistenceObjectRepositoryConfiguration<Book, int>
-            {
-                Depot = new DelegateDepotConfiguration<Book, int>
-                {
-                    StoreIdentifierCopy = (book, value) => book.Id = value,
-                    IdentifierGenerator = new SequentialGeneratorConfiguration<Book> { StartingValue = 0, Increment = 1 }
-                },
-                Mapper = new DelegateMapperConfiguration<Book>
-                {
-                    GetObjectDataFunction = (book, name, registry) =>
-                        name == "Id" ? registry.GetIdentifier<Book, int>(book) : name == "Title" ? book.Title : Missing.Value,
-                    ApplyObjectDataFunction = (data, book, registry) =>
-                    {
-                        if (data.ContainsName("Title"))
-                            book.Title = data.GetString("Title");
-                    }
-                },
-                Commands = new TableCommandSetConfiguration
-                {
-                    CustomSelect = Command("SELECT Title FROM Book WHERE Id = @Id", AdoCommandResultType.DataReaderResultSet, id),
-                    CustomInsert = Command("INSERT INTO Book (Id, Title) VALUES (@Id, @Title)", AdoCommandResultType.OutputParameters, id, title),
-                    CustomUpdate = Command("UPDATE Book SET Title = @Title WHERE Id = @Id", AdoCommandResultType.OutputParameters, id, title),
-                    CustomDelete = Command("DELETE FROM Book WHERE Id = @Id", AdoCommandResultType.OutputParameters, id)
-                },
-                ChangesTracker = new DelegateChangesTrackerConfiguration<Book, int, string> { GetStateFunc = book => book.Title }
-            };
-
             var configuration = OverStoreFluent.Configure()
-                .WithLogger(null)
-                .WithDataStorage(new AdoNetStorageConfiguration<SqliteConnection> { ConnectionString = connectionString })
-                .AddRepository(books)
+                .NoLogging()
+                .ConnectToDatabase<SqliteConnection>(connectionString, ProcessOpenedReadersMode.ForciblyCloseReaders)
+                .CustomClassRepository<Book, int>()
+                .NoCallback()
+                .EagerLoading()
+                .DelegateDepot()
+                    .CreateInstance(() => new Book())
+                    .StoreIdentifier(book => book.Id, (book, value) => book.Id = value)
+                    .Incremental(0, 1)
+                    .EndDepot()
+                .MapUsingDelegate()
+                    .GetObjectDataUsing((book, name, registry) =>
+                        name == "Id" ? registry.GetIdentifier<Book, int>(book) : name == "Title" ? book.Title : Missing.Value)
+                    .ApplyDataUsing((data, book, registry) => book.Title = data.GetString("Title"))
+                .CommandSet()
+                    .SelectCommand().UseSqlCommand("SELECT Title FROM Book WHERE Id = @Id").Parameter("Id", DbType.Int32, false).EndCommand()
+                    .InsertCommand().ExecuteWithResult(AdoCommandResultType.OutputParameters)
+                        .UseSqlCommand("INSERT INTO Book (Id, Title) VALUES (@Id, @Title)").Parameter("Id", DbType.Int32, false).Parameter("Title", DbType.String, false).EndCommand()
+                    .UpdateCommand().ExecuteWithResult(AdoCommandResultType.OutputParameters)
+                        .UseSqlCommand("UPDATE Book SET Title = @Title WHERE Id = @Id").Parameter("Id", DbType.Int32, false).Parameter("Title", DbType.String, false).EndCommand()
+                    .DeleteCommand().ExecuteWithResult(AdoCommandResultType.OutputParameters)
+                        .UseSqlCommand("DELETE FROM Book WHERE Id = @Id").Parameter("Id", DbType.Int32, false).EndCommand()
+                .TrackChangesUsingDump(book => book.Title)
+                .EndObjectRepository()
                 .End();
 
             using (var session = configuration.CreateSession())

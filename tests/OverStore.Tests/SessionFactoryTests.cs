@@ -13,6 +13,7 @@ using Xunit;
 
 namespace OverStore.Tests
 {
+    [Collection("Console")]
     public class SessionFactoryTests : IDisposable
     {
         private sealed class Unmapped

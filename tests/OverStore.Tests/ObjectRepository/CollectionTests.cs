@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
 using OverStore.Configuration.Builder.Fluent;
+using OverStore.Configuration.Components;
 using OverStore.Configuration.ObjectRepository;
 using OverStore.Configuration.ObjectRepository.CallbackManager;
 using OverStore.Configuration.ObjectRepository.ChangesTracker;
@@ -75,8 +76,18 @@ namespace OverStore.Tests.ObjectRepository
                     UseInstanceAsReloadParameter = true
                 }
             };
+            _Factory = OverStoreFluent.Configure()
+                .WithLogger(null)
+                .WithDataStorage(new AdoNetStorageConfiguration<SqliteConnection> { ConnectionString = _Database.ConnectionString })
+                .AddRepository(baskets)
+                .AddRepository(Items())
+                .End();
+        }
+
+        internal static PersistenceObjectRepositoryConfiguration<Item, int> Items()
+        {
             const string selectItems = "SELECT Id, BasketId, Product FROM Item";
-            var items = new PersistenceObjectRepositoryConfiguration<Item, int>
+            return new PersistenceObjectRepositoryConfiguration<Item, int>
             {
                 Depot = new DelegateDepotConfiguration<Item, int>
                 {
@@ -118,17 +129,42 @@ namespace OverStore.Tests.ObjectRepository
                     }
                 }
             };
-            _Factory = OverStoreFluent.Configure()
-                .WithLogger(null)
-                .WithDataStorage(new AdoNetStorageConfiguration<SqliteConnection> { ConnectionString = _Database.ConnectionString })
-                .AddRepository(baskets)
-                .AddRepository(items)
-                .End();
         }
 
         public void Dispose()
         {
             _Database.Dispose();
+        }
+
+        [Fact]
+        public void HierarchyOfTheWizardKeepsTheCollectionWithTheParent()
+        {
+            var configuration = OverStoreFluent.Configure()
+                .NoLogging()
+                .ConnectToDatabase<SqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, new SqliteFormatting())
+                .AddRepository(Items())
+                .CustomClassRepository<Basket, int>()
+                .Hierarchy()
+                    .Collection<Item>(b => b.Items, (b, item, provider) => item.BasketId = provider.GetIdentifier<Basket, int>(b), true)
+                    .EndHierarchy()
+                .EagerLoading()
+                .WithDepot(Component.Depot.WithInternalKey<Basket, int>("Id"))
+                .MapUsingDelegate()
+                    .GetObjectDataUsing((b, name, registry) =>
+                        name == "Id" || name == "orig__Id" ? registry.GetIdentifier<Basket, int>(b) : name == "Owner" ? b.Owner : Missing.Value)
+                    .ApplyDataUsing((data, b, registry) => b.Owner = data.GetString("Owner"))
+                .CommandsFromTable(false, Component.CreateTable("Basket").Key<int>("Id").Column<string>("Owner"))
+                .EndObjectRepository()
+                .End();
+            using (var session = configuration.CreateSession())
+            {
+                var basket = new Basket { Id = 9, Owner = "Eve" };
+                basket.Items.Add(new Item { Product = "date" });
+                session.Add(basket);
+                session.Save(basket);
+            }
+            using (var session = configuration.CreateSession())
+                Assert.Equal("date", session.GetByIdentifier<Basket, int>(9).Items.Single().Product);
         }
 
         private string Products()

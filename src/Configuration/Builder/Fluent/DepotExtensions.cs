@@ -1,6 +1,5 @@
 using OverStore.Configuration.Components;
 using OverStore.Configuration.ObjectRepository.Depot;
-using OverStore.Configuration.ObjectRepository.InstanceLifecycle;
 using OverStore.Runtime.ObjectRepository.Depot;
 
 namespace OverStore.Configuration.Builder.Fluent {

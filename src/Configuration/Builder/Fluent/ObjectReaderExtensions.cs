@@ -1,11 +1,7 @@
 using System;
 using OverStore.Configuration.ObjectRepository.CallbackManager;
-using OverStore.Configuration.ObjectRepository.DeferredLoading;
-using OverStore.Configuration.ObjectRepository.DeferredLoading.Loaders;
-using OverStore.Configuration.ObjectRepository.InstanceLifecycle;
 using OverStore.Configuration.ObjectRepository.Mapping;
 using OverStore.Configuration.Components;
-using OverStore.Runtime.ObjectRepository.InstanceLifecycle;
 using OverStore.Runtime.Storage;
 
 namespace OverStore.Configuration.Builder.Fluent

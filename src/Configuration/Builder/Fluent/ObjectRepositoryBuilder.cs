@@ -9,7 +9,7 @@ namespace OverStore.Configuration.Builder.Fluent
     using OverStore.Configuration.ObjectRepository.CallbackManager;
     using OverStore.Configuration.ObjectRepository.ChangesTracker;
     using OverStore.Configuration.ObjectRepository.CommandSet;
-    using OverStore.Configuration.ObjectRepository.DeferredLoader;
+    using OverStore.Configuration.Builder.Fluent.Components;
     using OverStore.Configuration.ObjectRepository.Depot;
     using OverStore.Configuration.ObjectRepository.ErrorTransformer;
     using OverStore.Configuration.ObjectRepository.Mapping;

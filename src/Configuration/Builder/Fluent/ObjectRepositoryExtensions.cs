@@ -5,12 +5,10 @@ using OverStore.Configuration.Components;
 using OverStore.Configuration.ObjectRepository;
 using OverStore.Configuration.ObjectRepository.Attacher;
 using OverStore.Configuration.ObjectRepository.CallbackManager;
-using OverStore.Configuration.ObjectRepository.InstanceLifecycle;
 using OverStore.Configuration.ObjectRepository.Mapping;
 using OverStore.Runtime.ObjectRepository.Attacher;
 using OverStore.Runtime.ObjectRepository.CallbackManager;
 using OverStore.Runtime.ObjectRepository.Depot;
-using OverStore.Runtime.ObjectRepository.InstanceLifecycle;
 using OverStore.Runtime.PersistenceServiceProvider;
 using OverStore.Sql.TableSchema;
 

@@ -5,10 +5,8 @@ using OverStore.Configuration.ObjectRepository.Reader;
 using OverStore.Runtime.Storage;
 using OverStore.Runtime.ObjectRepository.IdentifierProvider;
 using OverStore.Configuration.ObjectRepository.IdentifierProvider;
-using OverStore.Configuration.ObjectRepository.Mapping.Reflection;
 using OverStore.Runtime.ObjectRepository.Mapping;
 using OverStore.Runtime.PersistenceServiceProvider;
-using OverStore.Configuration.Builder.ObjectRepository.Reader;
 using OverStore.Configuration.Builder.Fluent.Components;
 
 namespace OverStore.Configuration.Builder.Fluent

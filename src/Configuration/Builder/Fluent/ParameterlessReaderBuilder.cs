@@ -2,12 +2,10 @@ using System;
 using OverStore.Configuration.Components;
 using OverStore.Configuration.ObjectRepository.IdentifierProvider;
 using OverStore.Configuration.ObjectRepository.Mapping;
-using OverStore.Configuration.ObjectRepository.Mapping.Reflection;
 using OverStore.Configuration.ObjectRepository.Reader;
 using OverStore.Runtime.ObjectRepository.Mapping;
 using OverStore.Runtime.ObjectRepository.IdentifierProvider;
 using OverStore.Runtime.Storage;
-using OverStore.Configuration.Builder.ObjectRepository.Reader;
 using OverStore.Configuration.Builder.Fluent.Components;
 
 namespace OverStore.Configuration.Builder.Fluent

@@ -12,12 +12,12 @@ namespace OverStore.Configuration.ObjectRepository.CallbackManager
         IComponentConfiguration<ICallbackManager<TInstance>>
         where TInstance : class
     {
-        private readonly List<IComponentConfiguration<ICallbackManager<TInstance>>> _Callbacks = new List<IComponentConfiguration<ICallbackManager<TInstance>>>();
-
-        public List<IComponentConfiguration<ICallbackManager<TInstance>>> Callbacks
+        public CompositeCallbackManagerConfiguration()
         {
-            get { return _Callbacks; }
+            Callbacks = new List<IComponentConfiguration<ICallbackManager<TInstance>>>();
         }
+
+        public List<IComponentConfiguration<ICallbackManager<TInstance>>> Callbacks { get; set; }
 
         public ICallbackManager<TInstance> CreateComponent(OverStore.Runtime.OverStoreContext.IOverStoreContext context)
         {

@@ -189,7 +189,8 @@ namespace OverStore.Configuration.ObjectRepository.CommandSet
 			if (TableSqlBuilder.KeyColumns(TableSchema).Count() == 1 && TableSqlBuilder.KeyColumns(TableSchema).First().IsDatabaseGenerated)
 			{
 				// When the dialect accepts several statements in one command, the insert and the
-				// identity select run as one batch, saving a round trip.
+				// identity select run as one batch, saving a round trip; the selected identity is
+				// read from its result set.
 				if (SqlFormatting.SupportsCompositeCommands)
 				{
 					// The separator and newline keep the two statements distinct in the batch
@@ -198,7 +199,7 @@ namespace OverStore.Configuration.ObjectRepository.CommandSet
 					return new AdoNetCommand(
 						insertStatement, commandType: CommandType.Text,
 					    parameters: TableSchema.Columns.Select(c => ParameterFromColumn(c, c.ResultSetName)).Concat(TableSqlBuilder.KeyColumns(TableSchema).Select(c => ParameterFromColumn(c, c.OriginalIdentifierName))).ToList(),
-					    resultGettingType: AdoCommandResultType.OutputParameters, 
+					    resultGettingType: AdoCommandResultType.MergePreferResultSet, 
 					    logger: logger
 					);
 				}
