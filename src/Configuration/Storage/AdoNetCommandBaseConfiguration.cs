@@ -4,9 +4,10 @@ using OverStore.Runtime.Storage;
 namespace OverStore.Configuration.Storage
 {
     /// <summary>
+    /// Base configuration for ADO.NET commands.
     /// Provides the configuration needed to create a <see cref="AdoNetCommandBase"/>.
     /// </summary>
-    public abstract class AdoNetCommandBaseConfiguration : IComponentConfiguration<ICommand>
+    public abstract class AdoNetCommandBaseConfiguration : IComponentConfiguration<ICommand>, IComponentConfiguration<AdoNetCommandBase>
     {
         /// <summary>
         /// Creates a new instance of <see cref="AdoNetCommandBase"/>.
@@ -23,6 +24,14 @@ namespace OverStore.Configuration.Storage
         ICommand IComponentConfiguration<ICommand>.CreateComponent(IOverStoreContext context)
         {
             return CreateCommand(context);
+        }
+
+        /// <summary>
+        /// Explicit implementation sends the generic factory call to CreateCommand.
+        /// </summary>
+        AdoNetCommandBase IComponentConfiguration<AdoNetCommandBase>.CreateComponent(IOverStoreContext context)
+        {
+            return this.CreateCommand(context);
         }
     }
 }
