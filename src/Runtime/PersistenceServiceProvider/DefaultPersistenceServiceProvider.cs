@@ -151,7 +151,8 @@ namespace OverStore.Runtime.PersistenceServiceProvider
 
         public void MarkCollectionAsDirty<TInstance>(IEnumerable<TInstance> collection) where TInstance : class
         {
-            CollectionPersister(collection);
+            if (ReferenceEquals(collection, null))
+                throw new ArgumentNullException("collection");
             foreach (var item in collection)
                 MarkAsDirty(item);
         }
