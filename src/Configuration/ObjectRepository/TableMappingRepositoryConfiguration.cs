@@ -151,6 +151,9 @@ namespace OverStore.Configuration.ObjectRepository
             callbacks.Callbacks.Add(new DelegateCallbackManagerConfiguration<TInstance> { CallbackDelegates = _Mappings.Select(m => (Func<TInstance, PersistenceOperation, IPersistenceServiceProvider, bool>)m.Callback) });
 
             var mappings = _Mappings.ToList();
+            var commands = new TableCommandSetConfiguration { TableSchema = table };
+            if (context.DataStorage.SqlFormatting != null)
+                commands.SqlFormatting = context.DataStorage.SqlFormatting;
             return new PersistenceObjectRepositoryConfiguration<TInstance, TIdentifier>
             {
                 CallbackManager = callbacks,
@@ -162,7 +165,7 @@ namespace OverStore.Configuration.ObjectRepository
                     IdentifierGenerator = _Key.Generator
                 },
                 Mapper = new TableMapper<TInstance>(mappings),
-                Commands = new TableCommandSetConfiguration { TableSchema = table, SqlFormatting = context.DataStorage.SqlFormatting },
+                Commands = commands,
                 ChangesTracker = new DelegateChangesTrackerConfiguration<TInstance, TIdentifier, int>
                 {
                     GetStateFunc = instance => mappings.Aggregate(17, (hash, m) => unchecked(hash * 31 + m.GetInstanceHash(instance)))

@@ -117,7 +117,7 @@ namespace OverStore.Runtime.CollectionPersisting
 
         /// <summary>
         /// After the scope completes, each saved collection's current contents become its new
-        /// baseline, and the per-scope marks are cleared.
+        /// baseline; the per-scope marks are cleared when the scope completes or fails.
         /// </summary>
         private void OnScopeCompleted(object sender, OperationScopeActionEventArgs e)
         {
@@ -132,6 +132,9 @@ namespace OverStore.Runtime.CollectionPersisting
                             _ChangesTracker.RegisterItem(collection, item);
                     }
                 }
+            }
+            if (e.Action == OperationScopeAction.PostCompleting || e.Action == OperationScopeAction.PostFailing)
+            {
                 _SavedInstances.Clear();
                 _DirtyInstances.Clear();
             }

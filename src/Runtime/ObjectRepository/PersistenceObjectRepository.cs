@@ -303,45 +303,54 @@ namespace OverStore.Runtime.ObjectRepository
 
         /// <summary>
         /// Writes the instance as its state requires; the result of an insert or update is applied
-        /// back to the instance.
+        /// back to the instance. An instance already saved in the current scope, or waiting for
+        /// deferred loading, is not written; one whose write a callback cancels stays unsaved.
         /// </summary>
         private void SaveCore(TInstance instance)
         {
+            if (_Saved.Contains(instance, ReferenceEqualityComparer<TInstance>.Instance) ||
+                (_DeferredLoader != null && _DeferredLoader.IsWaitForLoading(instance)))
+                return;
             if (!Callback(instance, PersistenceOperation.Saving))
                 return;
 
+            var written = true;
             switch (_ChangesTracker.GetInstanceState(instance))
             {
                 case InstanceState.Added:
                 case InstanceState.Foreign:
-                    Write(instance, _Commands.InsertCommand, PersistenceOperation.Inserting, PersistenceOperation.Inserted, true);
+                    written = Write(instance, _Commands.InsertCommand, PersistenceOperation.Inserting, PersistenceOperation.Inserted, true);
                     break;
                 case InstanceState.Existing:
                     if (_ChangesTracker.IsInstanceDataChanged(instance))
-                        Write(instance, _Commands.UpdateCommand, PersistenceOperation.Updating, PersistenceOperation.Updated, true);
+                        written = Write(instance, _Commands.UpdateCommand, PersistenceOperation.Updating, PersistenceOperation.Updated, true);
                     else
                         Callback(instance, PersistenceOperation.NotModified);
                     break;
                 case InstanceState.MarkedAsDeleted:
-                    Write(instance, _Commands.DeleteCommand, PersistenceOperation.Deleting, PersistenceOperation.Deleted, false);
+                    written = Write(instance, _Commands.DeleteCommand, PersistenceOperation.Deleting, PersistenceOperation.Deleted, false);
                     break;
             }
 
-            if (!_Saved.Contains(instance, ReferenceEqualityComparer<TInstance>.Instance))
+            if (written)
                 _Saved.Add(instance);
             Callback(instance, PersistenceOperation.Saved);
         }
 
-        private void Write(TInstance instance, ICommand command, PersistenceOperation before, PersistenceOperation after, bool applyResult)
+        /// <summary>
+        /// Returns false when a callback cancels the write.
+        /// </summary>
+        private bool Write(TInstance instance, ICommand command, PersistenceOperation before, PersistenceOperation after, bool applyResult)
         {
             if (!Callback(instance, PersistenceOperation.Persisting) || !Callback(instance, before))
-                return;
+                return false;
             int rowsAffected;
             var result = Execute(command, instance, out rowsAffected);
             if (applyResult)
                 _Mapper.ApplyObjectData(result, instance, _Provider);
             Callback(instance, after);
             Callback(instance, PersistenceOperation.Persisted);
+            return true;
         }
 
         /// <summary>

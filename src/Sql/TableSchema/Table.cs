@@ -79,7 +79,7 @@ namespace OverStore.Sql.TableSchema {
 
         /// <summary>
         /// Creates a <see cref="Key{T}"/> that is <see cref="Key.AllowNull"/> = false, and
-        /// <see cref="Key.IsDatabaseGenerated"/> = true.
+        /// <see cref="Key.IsDatabaseGenerated"/> = true, left out of the insert.
         /// </summary>
         /// <param name="name">Column name.</param>
         /// <typeparam name="T">DB-Gen key data type.</typeparam>
@@ -90,7 +90,8 @@ namespace OverStore.Sql.TableSchema {
             return WithColumn(new Key<T> {
                 AllowNull = false,
                 Name = name,
-                IsDatabaseGenerated = true
+                IsDatabaseGenerated = true,
+                SkipOnInsert = true
             });
         }
 

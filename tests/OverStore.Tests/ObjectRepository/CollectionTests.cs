@@ -14,6 +14,7 @@ using OverStore.Configuration.ObjectRepository.Depot.IdentifierGenerator;
 using OverStore.Configuration.ObjectRepository.Mapping;
 using OverStore.Configuration.ObjectRepository.Reader;
 using OverStore.Configuration.Storage;
+using OverStore.Runtime;
 using OverStore.Runtime.Storage;
 using OverStore.Sql.TableSchema;
 using Xunit;
@@ -43,7 +44,7 @@ namespace OverStore.Tests.ObjectRepository
     {
         private readonly TestDatabase _Database = new TestDatabase(@"
             CREATE TABLE Basket (Id INTEGER PRIMARY KEY, Owner TEXT);
-            CREATE TABLE Item (Id INTEGER PRIMARY KEY, BasketId INTEGER NOT NULL, Product TEXT);
+            CREATE TABLE Item (Id INTEGER PRIMARY KEY, BasketId INTEGER NOT NULL, Product TEXT NOT NULL);
             INSERT INTO Item VALUES (1, 0, 'apple'), (2, 0, 'pear');");
 
         private readonly IPersistenceSessionFactory _Factory;
@@ -194,6 +195,19 @@ namespace OverStore.Tests.ObjectRepository
 
                 Assert.Throws<ArgumentException>(() => session.SaveCollection(list.Where(i => i.Id > 1)));
             }
+        }
+
+        [Fact]
+        public void SaveCollectionAfterAFailedOneWritesTheItems()
+        {
+            using (var session = _Factory.CreateSession())
+            {
+                var list = new List<Item> { new Item { Product = "fig" }, new Item() };
+                Assert.Throws<PersistingRuntimeException>(() => session.SaveCollection(list));
+                list[1].Product = "kiwi";
+                session.SaveCollection(list);
+            }
+            Assert.Equal("1:apple,2:pear,1001:fig,1002:kiwi", Products());
         }
 
         [Fact]

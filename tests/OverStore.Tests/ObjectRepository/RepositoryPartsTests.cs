@@ -6,6 +6,7 @@ using Microsoft.Data.Sqlite;
 using OverStore.Configuration;
 using OverStore.Configuration.Builder.Fluent;
 using OverStore.Configuration.ComponentModel;
+using OverStore.Configuration.Components;
 using OverStore.Configuration.ObjectRepository;
 using OverStore.Configuration.ObjectRepository.Attacher;
 using OverStore.Configuration.ObjectRepository.CallbackManager;
@@ -179,6 +180,32 @@ namespace OverStore.Tests.ObjectRepository
         }
 
         [Fact]
+        public void WriteCancelledByACallbackIsDoneByALaterSave()
+        {
+            var veto = true;
+            var repository = RepositoryTests.PersonRepository();
+            repository.CallbackManager = Component.CallbackManager.Delegate<Person>()
+                .AddCallback((p, operation, provider) => !veto || (operation != PersistenceOperation.Inserting && operation != PersistenceOperation.Deleting));
+            using (var session = Session(repository))
+            {
+                var cid = new Person { Name = "Cid" };
+                session.Add(cid);
+                session.Save(cid);
+                veto = false;
+                session.Save(cid);
+                Assert.True(cid.Id > 0);
+
+                veto = true;
+                session.MarkAsDeleted(cid);
+                session.Save(cid);
+                veto = false;
+                session.Save(cid);
+            }
+            Assert.Equal(0L, _Database.Scalar("SELECT COUNT(*) FROM Person WHERE Name = 'Cid'"));
+            Assert.Equal(1L, _Database.Scalar("SELECT COUNT(*) FROM Audit WHERE Action = 'insert'"));
+        }
+
+        [Fact]
         public void DeferredLoaderHandedInDecidesWhenInstancesLoad()
         {
             var loader = new QueueLoader();
@@ -189,6 +216,9 @@ namespace OverStore.Tests.ObjectRepository
                 var ann = session.GetByIdentifier<Person, int>(1);
                 Assert.Null(ann.Name);
                 Assert.Single(loader.Pending);
+
+                session.SaveAll();
+                Assert.Equal(0L, _Database.Scalar("SELECT COUNT(*) FROM Audit"));
 
                 loader.Pending[0]();
                 Assert.Equal("Ann", ann.Name);

@@ -278,6 +278,23 @@ namespace OverStore.Tests.ObjectRepository
         }
 
         [Fact]
+        public void InstanceSavedTwiceInOneScopeIsWrittenOnce()
+        {
+            using (var session = _Factory.CreateSession())
+            {
+                var cid = new Person { Name = "Cid" };
+                session.Add(cid);
+                using (var scope = session.OpenScope())
+                {
+                    session.Save(cid);
+                    session.Save(cid);
+                    scope.Complete();
+                }
+            }
+            Assert.Equal(1L, Count("Person WHERE Name = 'Cid'"));
+        }
+
+        [Fact]
         public void FailedInsertLeavesNewIdentifiersAndStatesAsTheyWere()
         {
             using (var session = _Factory.CreateSession())

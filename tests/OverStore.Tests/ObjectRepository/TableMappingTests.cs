@@ -150,6 +150,21 @@ namespace OverStore.Tests.ObjectRepository
         }
 
         [Fact]
+        public void StorageWithoutFormattingUsesTheDefaultFormatting()
+        {
+            var configuration = OverStoreFluent.Configure()
+                .NoLogging()
+                .ConnectToDatabase<SqlServerIdentitySqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders)
+                .MapClassToTable<City, int>("City")
+                    .MapKey("Id", c => c.Id, (c, id) => c.Id = id, Component.IdentifierGenerator.Seq<City>(0, 1))
+                    .MapScalarValue("Name", c => c.Name, (c, name) => c.Name = name)
+                    .EndTableMapping()
+                .End();
+            using (var session = configuration.CreateSession())
+                Assert.Equal("Oslo", session.GetByIdentifier<City, int>(1).Name);
+        }
+
+        [Fact]
         public void NullValueOfAMappingThatForbidsItFailsWithItsMessage()
         {
             using (var session = _Factory.CreateSession())

@@ -55,6 +55,14 @@ namespace OverStore.Tests.Sql
         }
 
         [Fact]
+        public void DatabaseGeneratedKeyIsLeftOutOfTheInsert()
+        {
+            var table = new Table { Name = "Ticket" }.DbGeneratedKey<int>("Id").Column<string>("Subject");
+
+            Assert.Equal("INSERT INTO [Ticket] ([Subject]) VALUES ( @Subject )", table.CreateInsertStatement(new SqlServerFormatting()));
+        }
+
+        [Fact]
         public void UpdateSetsOnlyMutableKeysAndColumnsNotSkipped()
         {
             var formatting = new SqlServerFormatting();
