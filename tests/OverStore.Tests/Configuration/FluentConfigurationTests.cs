@@ -10,7 +10,9 @@ using OverStore.Configuration.Builder.Fluent.Components;
 using OverStore.Configuration.Components;
 using OverStore.Runtime;
 using OverStore.Runtime.Storage;
+using OverStore.Sql;
 using OverStore.Sql.TableSchema;
+using OverStore.Stubs;
 using OverStore.Tests.ObjectRepository;
 using Xunit;
 
@@ -59,7 +61,7 @@ namespace OverStore.Tests.Configuration
         private OverStoreConfigurationBuilder.RepositoryStep Connect(OverStoreConfigurationBuilder.LoggerStep step)
         {
             return step.NoLogging()
-                .ConnectToDatabase<SqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, new SqliteFormatting());
+                .ConnectToDatabase<SqlServerIdentitySqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, new SqlServerFormatting());
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Microsoft.Data.Sqlite;
 using OverStore.Configuration.Builder.Fluent;
 using OverStore.Configuration.Components;
 using OverStore.Configuration.ObjectRepository;
@@ -16,7 +15,9 @@ using OverStore.Configuration.ObjectRepository.Reader;
 using OverStore.Configuration.Storage;
 using OverStore.Runtime;
 using OverStore.Runtime.Storage;
+using OverStore.Sql;
 using OverStore.Sql.TableSchema;
+using OverStore.Stubs;
 using Xunit;
 
 namespace OverStore.Tests.ObjectRepository
@@ -66,8 +67,7 @@ namespace OverStore.Tests.ObjectRepository
                 },
                 Commands = new TableCommandSetConfiguration
                 {
-                    TableSchema = new Table { Name = "Basket" }.Key<int>("Id").Column<string>("Owner"),
-                    SqlFormatting = new SqliteFormatting()
+                    TableSchema = new Table { Name = "Basket" }.Key<int>("Id").Column<string>("Owner")
                 },
                 ChangesTracker = new DelegateChangesTrackerConfiguration<Basket, int, string> { GetStateFunc = b => b.Owner },
                 CallbackManager = new CollectionAggregateConfiguration<Basket, Item>
@@ -79,7 +79,7 @@ namespace OverStore.Tests.ObjectRepository
             };
             _Factory = OverStoreFluent.Configure()
                 .WithLogger(null)
-                .WithDataStorage(new AdoNetStorageConfiguration<SqliteConnection> { ConnectionString = _Database.ConnectionString })
+                .WithDataStorage(new AdoNetStorageConfiguration<SqlServerIdentitySqliteConnection> { ConnectionString = _Database.ConnectionString })
                 .AddRepository(baskets)
                 .AddRepository(Items())
                 .End();
@@ -107,8 +107,7 @@ namespace OverStore.Tests.ObjectRepository
                 },
                 Commands = new TableCommandSetConfiguration
                 {
-                    TableSchema = new Table { Name = "Item" }.Key<int>("Id").Column<int>("BasketId").Column<string>("Product"),
-                    SqlFormatting = new SqliteFormatting()
+                    TableSchema = new Table { Name = "Item" }.Key<int>("Id").Column<int>("BasketId").Column<string>("Product")
                 },
                 ChangesTracker = new DelegateChangesTrackerConfiguration<Item, int, string> { GetStateFunc = i => i.BasketId + "|" + i.Product },
                 ParameterlessReader = new ParameterlessReaderConfiguration<Item, int>
@@ -142,7 +141,7 @@ namespace OverStore.Tests.ObjectRepository
         {
             var configuration = OverStoreFluent.Configure()
                 .NoLogging()
-                .ConnectToDatabase<SqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, new SqliteFormatting())
+                .ConnectToDatabase<SqlServerIdentitySqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, new SqlServerFormatting())
                 .AddRepository(Items())
                 .CustomClassRepository<Basket, int>()
                 .Hierarchy()

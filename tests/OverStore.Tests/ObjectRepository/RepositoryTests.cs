@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Reflection;
-using Microsoft.Data.Sqlite;
 using OverStore.Configuration;
 using OverStore.Configuration.Builder.Fluent;
 using OverStore.Configuration.ObjectRepository;
@@ -16,6 +15,7 @@ using OverStore.Configuration.Storage;
 using OverStore.Runtime;
 using OverStore.Runtime.Storage;
 using OverStore.Sql.TableSchema;
+using OverStore.Stubs;
 using Xunit;
 
 namespace OverStore.Tests.ObjectRepository
@@ -51,7 +51,7 @@ namespace OverStore.Tests.ObjectRepository
         {
             _Factory = OverStoreFluent.Configure()
                 .WithLogger(null)
-                .WithDataStorage(new AdoNetStorageConfiguration<SqliteConnection> { ConnectionString = _Database.ConnectionString })
+                .WithDataStorage(new AdoNetStorageConfiguration<SqlServerIdentitySqliteConnection> { ConnectionString = _Database.ConnectionString })
                 .AddRepository(PersonRepository())
                 .AddRepository(TagRepository())
                 .End();
@@ -152,8 +152,7 @@ namespace OverStore.Tests.ObjectRepository
                 },
                 Commands = new TableCommandSetConfiguration
                 {
-                    TableSchema = new Table { Name = "Tag" }.Key<string>("Code").NullableColumn<string>("Title"),
-                    SqlFormatting = new SqliteFormatting()
+                    TableSchema = new Table { Name = "Tag" }.Key<string>("Code").NullableColumn<string>("Title")
                 },
                 ChangesTracker = new ChecksumObjectChangesTrackerConfiguration<Tag, string> { Columns = new[] { "Title" } }
             };
