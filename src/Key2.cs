@@ -160,11 +160,10 @@ namespace OverStore
         /// <returns>The test result.</returns>
         public override bool Equals(object obj)
         {
-            // Because of the "as" cast, a Key3 compared here is matched on its first two parts
-            // only, while Key3.Equals also checks the third. Equality is therefore not symmetric
-            // between the two types.
+            // Keys of different types, such as a Key2 and a Key3, are never equal, so equality
+            // stays symmetric and agrees with the hash codes.
             Key2<TFirst, TSecond> toCompare = obj as Key2<TFirst, TSecond>;
-            if(object.ReferenceEquals(toCompare, null))
+            if(object.ReferenceEquals(toCompare, null) || toCompare.GetType() != GetType())
                 return base.Equals(obj);
             return StringComparer.OrdinalIgnoreCase.Equals(FirstName, toCompare.FirstName)
                    && EqualityComparer<TFirst>.Default.Equals(First, toCompare.First)

@@ -82,8 +82,7 @@ namespace OverStore
         /// <returns>The test result.</returns>
         public override bool Equals(object obj)
         {
-            // A Key2 that is not a Key3 falls back to Key2.Equals, which compares only the first
-            // two parts.
+            // A Key2 that is not a Key3 falls back to Key2.Equals, which finds the types differ.
             Key3<TFirst, TSecond, TThird> toCompare = obj as Key3<TFirst, TSecond, TThird>;
             if (object.ReferenceEquals(toCompare, null))
                 return base.Equals(obj);

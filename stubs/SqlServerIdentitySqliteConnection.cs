@@ -1,8 +1,8 @@
 // Stand-in for a SQL Server connection: SQL Server cannot run on these machines. This is a SQLite
-// connection whose commands read SQL Server's @@Identity as SQLite's last_insert_rowid(), so that the
-// identity query of the library's SQL Server formatting runs on SQLite, and accept the table-qualified
-// SET targets of an UPDATE statement ([Table].[Column] = ...), which SQL Server takes and SQLite does
-// not, by dropping the [Table]. before each of them. Only the tests compile it.
+// connection whose commands read SQL Server's SCOPE_IDENTITY() as SQLite's last_insert_rowid(), so
+// that the identity query of the library's SQL Server formatting runs on SQLite, and accept the
+// table-qualified SET targets of an UPDATE statement ([Table].[Column] = ...), which SQL Server takes
+// and SQLite does not, by dropping the [Table]. before each of them. Only the tests compile it.
 using System;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
@@ -21,7 +21,7 @@ namespace OverStore.Stubs
             public override string CommandText
             {
                 get { return base.CommandText; }
-                set { base.CommandText = value == null ? null : WithUnqualifiedSetTargets(value.Replace("@@Identity", "last_insert_rowid()", StringComparison.OrdinalIgnoreCase)); }
+                set { base.CommandText = value == null ? null : WithUnqualifiedSetTargets(value.Replace("SCOPE_IDENTITY()", "last_insert_rowid()", StringComparison.OrdinalIgnoreCase)); }
             }
 
             /// <summary>

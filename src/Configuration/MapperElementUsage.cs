@@ -8,6 +8,7 @@ namespace OverStore.Configuration
 	[Flags]
 	public enum MapperElementUsage
 	{
+		None = 0x0,
 		ExtractData = 0x1,
 		ApplyData = 0x2,
 	}

@@ -31,7 +31,7 @@ namespace OverStore.Configuration.ForceBuilder
         /// </summary>
         public static ObjectRepositoryAccumulator
                         End<TCollection, TItem, TIdentifier>
-            (this ObjectReaderWithDefaultReadVariant<TCollection, TItem, CollectionPersisterWithChangesTracker<TCollection, TItem, TIdentifier>> prevStep)
+            (this ObjectReaderWithDefaultReadVariant<TItem, TIdentifier, CollectionPersisterWithChangesTracker<TCollection, TItem, TIdentifier>> prevStep)
             where TCollection : class
             where TItem : class
         {

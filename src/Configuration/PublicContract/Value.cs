@@ -8,11 +8,12 @@ namespace OverStore.Configuration.PublicContract
     public class Value: ContractElement
     {
         /// <summary>
-        /// True for reference types and Nullable&lt;T&gt;; other value types cannot hold null.
+        /// True for reference types, interfaces and Nullable&lt;T&gt;; other value types cannot
+        /// hold null.
         /// </summary>
         public bool AllowNull
         {
-            get { return ValueType.IsClass || (ValueType.IsGenericType && ValueType.GetGenericTypeDefinition() == typeof(Nullable<>)); }
+            get { return ValueType.IsClass || ValueType.IsInterface || (ValueType.IsGenericType && ValueType.GetGenericTypeDefinition() == typeof(Nullable<>)); }
         }
 
         public override OverStore.Configuration.Mapping.Elements.MapperElement<TInstance> CreateMapperElement<TInstance>()

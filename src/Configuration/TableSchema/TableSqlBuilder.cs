@@ -257,16 +257,13 @@ namespace OverStore.Configuration.TableSchema
             if (String.IsNullOrEmpty(tableSchema.Name))
                 throw new ArgumentNullException("Table Name is missing.");
 
-            IEnumerable<ColumnBase> columns = null;
-            // When a key column shares a name with a regular column, only regular columns are
-            // selected, to avoid selecting the same column twice.
-            if (tableSchema.KeyColumns().Any(kc => tableSchema.NonKeyColumns().Any(c => StringComparer.OrdinalIgnoreCase.Equals(c.Name, kc.Name))))
-                columns = tableSchema.NonKeyColumns();
-            else
-                columns = tableSchema.Columns;
-
+            // As in the single-row select, Distinct drops duplicate select items, so a column
+            // listed twice in the schema is selected only once.
             return String.Format("SELECT {0} FROM {1}",
-                columns.JoinToString(", ", c => tableSchema.FormatSelectWithAlias(c, options)),
+                tableSchema.Columns
+                    .Select(c => tableSchema.FormatSelectWithAlias(c, options))
+                    .Distinct(StringComparer.OrdinalIgnoreCase)
+                    .JoinToString(", ", c => c),
                 tableSchema.FormatName(options));
         }
 

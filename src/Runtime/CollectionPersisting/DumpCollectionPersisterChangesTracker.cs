@@ -22,9 +22,8 @@ namespace OverStore.Runtime.CollectionPersisting
 
         public IEnumerable<TInstance> GetDeletedItems(IEnumerable<TInstance> collection)
         {
-            // ToDictionary throws if the same item reference appears twice in the collection.
-            // Because this is an iterator, that exception surfaces only when enumeration starts.
-            Dictionary<TInstance, TInstance> currentCollectionAsRepository = collection.ToDictionary(i => i, ReferenceEqualityComparer<TInstance>.Instance);
+            // The same item reference may appear twice in the collection.
+            HashSet<TInstance> currentCollectionAsRepository = new HashSet<TInstance>(collection, ReferenceEqualityComparer<TInstance>.Instance);
             Dictionary<TInstance, Int32> originalCollection;
 
             // A collection never registered or attached yields nothing, not its whole contents.
@@ -32,7 +31,7 @@ namespace OverStore.Runtime.CollectionPersisting
             {
                 foreach (var item in originalCollection.Keys)
                 {
-                    if (!currentCollectionAsRepository.ContainsKey(item))
+                    if (!currentCollectionAsRepository.Contains(item))
                     {
                         yield return item;
                     }
@@ -68,11 +67,7 @@ namespace OverStore.Runtime.CollectionPersisting
             Debug.Assert(collection != null, "Attaching null collection.");
             Debug.Assert(getDeletedItems != null, "GetDeletedItems delegate is null.");
 
-            // Attaching an already tracked collection keeps its existing snapshot; the delegate is
-            // not called.
-            if (this._CollectionRegistry.ContainsKey(collection))
-                return;
-
+            // Attaching an already tracked collection rebuilds its snapshot from its current items.
             Dictionary<TInstance, Int32> tracker;
 
             if (!this._CollectionRegistry.TryGetValue(collection, out tracker))

@@ -57,7 +57,7 @@ namespace OverStore.Runtime.PersistenceServiceProvider
 
             // The registry is queried with the unwrapped value. Per the summary, an id with no
             // entity also yields null.
-            return registry.GetInstance<TInstance, TIdentifier>(id.Value);
+            return registry.GetInstanceOrDefault<TInstance, TIdentifier>(id.Value);
         }
     }
 }

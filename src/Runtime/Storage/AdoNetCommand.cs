@@ -169,14 +169,23 @@ namespace OverStore.Runtime.Storage
       return new ReadResult(() =>
                               {
                                   var container = createCommand(this);
-                                  IDbCommand command = FillDbCommandWithParameters(container.Command, parameters, container.IsCommandReused);
-                                  if (!container.IsCommandReused)
+                                  try
                                   {
-                                    command.CommandType = CommandType;
-                                    command.CommandText = Sql;
+                                    IDbCommand command = FillDbCommandWithParameters(container.Command, parameters, container.IsCommandReused);
+                                    if (!container.IsCommandReused)
+                                    {
+                                      command.CommandType = CommandType;
+                                      command.CommandText = Sql;
+                                    }
+                                    LogDbCommand("OPEN READER", command);
+                                    return container;
                                   }
-                                  LogDbCommand("OPEN READER", command);
-                                  return container;
+                                  catch
+                                  {
+                                    // A container that is not handed out is disposed here, as Execute does.
+                                    container.Dispose();
+                                    throw;
+                                  }
                               });
     }
 

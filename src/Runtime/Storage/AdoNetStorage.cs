@@ -450,6 +450,10 @@ namespace OverStore.Runtime.Storage
       // the pool.
       ScopeConnectionPool.Remove(e.CurrentScope);
 
+      // The connection is read before commit or rollback, after which the transaction no longer
+      // exposes it.
+      var connection = transaction.Connection;
+
       try
       {
         // Only readers on this scope's transaction matter; other scopes keep their own.
@@ -501,24 +505,21 @@ namespace OverStore.Runtime.Storage
       }
       catch (Exception exc)
       {
-        // If commit or rollback fails, the exception escapes here and the clean-up below is
-        // skipped.
         throw new PersistingRuntimeException("Ado.Net Storage error: ending transaction failed.", exc);
       }
-
-      // Clean up transaction
-      _Commands.RemoveAll(c => c.OperationScope == e.CurrentScope);
-
-      // The connection is read before disposing the transaction, since a disposed transaction may
-      // no longer expose it.
-      var connection = transaction.Connection;
-      Log("Transaction {0} is disposed.", transaction.GetHashCode());
-      transaction.Dispose();
-      if (connection != null)
+      finally
       {
-        DisposeCachedCommands(connection);
-        Log("Connection {0} is disposed.", connection.GetHashCode());
-        connection.Dispose();
+        // Clean up transaction, also when commit or rollback fails.
+        _Commands.RemoveAll(c => c.OperationScope == e.CurrentScope);
+
+        Log("Transaction {0} is disposed.", transaction.GetHashCode());
+        transaction.Dispose();
+        if (connection != null)
+        {
+          DisposeCachedCommands(connection);
+          Log("Connection {0} is disposed.", connection.GetHashCode());
+          connection.Dispose();
+        }
       }
     }
 

@@ -33,7 +33,7 @@ namespace OverStore.Runtime.Storage {
 
         /// <summary>
         /// Builds a command for the current operation scope. Without a scope the connection opens
-        /// with no transaction, and nothing in this method closes it.
+        /// with no transaction, and the caller closes it when the command is done.
         /// </summary>
         private IDbCommand CreateCommand() {
             IDbConnection connection;
@@ -60,8 +60,8 @@ namespace OverStore.Runtime.Storage {
                     // later commands in the same scope find it and reuse its connection.
                     transaction = connection.BeginTransaction();
                     ScopeConnectionPool[scope] = transaction;
-                    // A handler is added each time a new scope opens a transaction. OnScopeExited
-                    // ignores scopes that are not in the pool, so extra calls only return early.
+                    // A handler is added each time a new scope opens a transaction; OnScopeExited
+                    // removes it when that scope's transaction ends.
                     OperationScopeManager.ScopeExited += OnScopeExited;
                     _Logger.Log(this, LogCategory, () => string.Format("Transaction started on scope {0}", scope));
                 }
@@ -85,6 +85,9 @@ namespace OverStore.Runtime.Storage {
             // The entry is removed before commit or rollback, so a failure here still leaves no
             // stale transaction for this scope.
             ScopeConnectionPool.Remove(e.CurrentScope);
+            OperationScopeManager.ScopeExited -= OnScopeExited;
+            // Taken before commit or rollback, after which the transaction no longer holds it.
+            IDbConnection connection = transaction.Connection;
 
             try {
                 if (e.Action == OperationScopeAction.Completing) {
@@ -95,10 +98,12 @@ namespace OverStore.Runtime.Storage {
                     _Logger.Log(this, LogCategory, () => string.Format("Transaction rolled back on scope {0}", e.CurrentScope));
                 }
             } catch (Exception ex) {
-                // If commit or rollback throws, this rethrow skips the Dispose below.
                 throw new CommandException("Error occured due ending transaction.", ex);
+            } finally {
+                // The transaction and its connection end even when commit or rollback throws.
+                transaction.Dispose();
+                connection.Dispose();
             }
-            transaction.Dispose();
         }
 
         private string ToParametersString(IDbCommand command) {
@@ -119,7 +124,8 @@ namespace OverStore.Runtime.Storage {
         /// </summary>
         public IRecord Read(AdoCommand command, IRecord parameters, out int rowsAffected) {
             try {
-                using (IDbCommand dbCommand = PrepareDbCommand(command, parameters)) {
+                using (IDbCommand dbCommand = PrepareDbCommand(command, parameters))
+                using (dbCommand.Transaction == null ? dbCommand.Connection : null) {
                     LogDbCommand("READ SINGLE", dbCommand);
                     IRecord result = null;
                     // SingleRow lets the provider stop after the first row; any later rows are
@@ -157,7 +163,8 @@ namespace OverStore.Runtime.Storage {
         /// </summary>
         public IRecord Write(AdoCommand command, IRecord parameters, out int rowsAffected) {
             try {
-                using (IDbCommand dbCommand = PrepareDbCommand(command, parameters)) {
+                using (IDbCommand dbCommand = PrepareDbCommand(command, parameters))
+                using (dbCommand.Transaction == null ? dbCommand.Connection : null) {
                     LogDbCommand("WRITE", dbCommand);
                     rowsAffected = dbCommand.ExecuteNonQuery();
                     return new DictionaryRecord(
@@ -179,7 +186,8 @@ namespace OverStore.Runtime.Storage {
                 try {
                     IDbCommand dbCommand = PrepareDbCommand(command, parameters);
                     LogDbCommand("READER", dbCommand);
-                    return dbCommand.ExecuteReader();
+                    // Outside a scope the connection closes with the reader.
+                    return dbCommand.ExecuteReader(dbCommand.Transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
                 } catch (CommandException) {
                     throw;
                 } catch (Exception ex) {

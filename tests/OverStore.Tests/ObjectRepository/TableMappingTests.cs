@@ -52,7 +52,7 @@ namespace OverStore.Tests.ObjectRepository
         private readonly IPersistenceSessionFactory _Factory;
 
         /// <summary>
-        /// SQL Server formatting on a connection that reads @@Identity as last_insert_rowid().
+        /// SQL Server formatting on a connection that reads SCOPE_IDENTITY() as last_insert_rowid().
         /// </summary>
         public TableMappingTests()
         {

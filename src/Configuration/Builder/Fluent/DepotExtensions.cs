@@ -107,19 +107,11 @@ namespace OverStore.Configuration.Builder.Fluent {
                     (Component.IdentifierGenerator.Delegate
                         <TInstance, TIdentifier>((entity, lastIdentifier) =>
                                                 {
-                                                    // The arithmetic is done in Int32 whatever
-                                                    // TIdentifier is. Convert.ToInt32 throws
-                                                    // OverflowException for values outside the Int32
-                                                    // range, and a long identifier over int.MaxValue
-                                                    // fails here.
-                                                    var l = System.Convert.ToInt32(lastIdentifier);
-                                                    // The increment goes through the same Int32
-                                                    // conversion. A fractional increment is rounded to
-                                                    // the nearest integer, with halves going to the even
-                                                    // number; for example, 2.5 becomes 2.
-                                                    var i = System.Convert.ToInt32(increment);
-                                                    // This is an unchecked Int32 addition by default, so
-                                                    // int.MaxValue plus 1 wraps to int.MinValue.
+                                                    // The arithmetic is done in Decimal whatever
+                                                    // TIdentifier is, so wide integer and fractional
+                                                    // identifiers and increments keep their values.
+                                                    var l = System.Convert.ToDecimal(lastIdentifier);
+                                                    var i = System.Convert.ToDecimal(increment);
                                                     var newValue = l + i;
 
                                                     // The sum is converted back to TIdentifier. The type

@@ -73,6 +73,10 @@ namespace OverStore.Configuration.ObjectRepository.CallbackManager
                         case PersistenceOperation.MarkingAsDeleted:
                             provider.MarkAsDeleted(reference);
                             break;
+                        // An inserted or updated owner stores the reference's key, so the
+                        // reference is saved before the owner's write; otherwise after it.
+                        case PersistenceOperation.Inserting:
+                        case PersistenceOperation.Updating:
                         case PersistenceOperation.Saved:
                             provider.Save(reference);
                             break;

@@ -96,14 +96,15 @@ public sealed class DelegateCallbackManagerConfiguration<TInstance>
 			// A null reference is skipped, so instances without a referenced object pass through.
 			if (reference != null)
 			{
-				// Only these five operations are forwarded; other operations such as Saving or
-				// Persisting do nothing here.
+				// Only these five operations are forwarded; other operations such as Saved or
+				// Persisting do nothing here. The reference is saved before the owner is written,
+				// so the owner stores the reference's key.
 				switch (operation)
 				{
 					case PersistenceOperation.DataLoaded:
 						provider.Reload(reference);
 						break;
-					case PersistenceOperation.Saved:
+					case PersistenceOperation.Saving:
 						provider.Save(reference);
 						break;
 					case PersistenceOperation.MarkingAsDeleted:

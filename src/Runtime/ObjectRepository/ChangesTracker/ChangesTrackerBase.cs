@@ -118,13 +118,14 @@ namespace OverStore.Runtime.ObjectRepository.ChangesTracker
             var identifier = this._Provider.GetIdentifier<TInstance, TIdentifier>(instance);
 
             // An unknown identifier is assumed to exist in storage, so it becomes MarkedAsDeleted.
-            // Added or Foreign objects become AddedThenDeleted instead.
+            // Added or Foreign objects become AddedThenDeleted instead, and stay so when deleted again.
             if (!this._InstanceStates.ContainsKey(identifier))
                 this._InstanceStates[identifier] = InstanceState.MarkedAsDeleted;
             else
             {
                 if ((this._InstanceStates[identifier] == InstanceState.Added) ||
-                   (this._InstanceStates[identifier] == InstanceState.Foreign))
+                   (this._InstanceStates[identifier] == InstanceState.Foreign) ||
+                   (this._InstanceStates[identifier] == InstanceState.AddedThenDeleted))
                     this._InstanceStates[identifier] = InstanceState.AddedThenDeleted;
                 else this._InstanceStates[identifier] = InstanceState.MarkedAsDeleted;
             }

@@ -109,7 +109,9 @@ namespace OverStore.Runtime.ObjectRepository.Reader
 		public bool Equals ( ResultSetEnumerator<TItem, TIdentifier> other )
 		{
 			// Equality is by reference to the same reader, command, storage, provider and
-			// parameters; Logger and Provider are not compared.
+			// parameters; Logger and Provider are not compared. Nothing equals null.
+			if ( Object.ReferenceEquals ( other, null ) )
+				return false;
 			return 
 				Object.ReferenceEquals ( _Reader, other._Reader ) &&
 				Object.ReferenceEquals ( ReadCommand, other.ReadCommand ) &&
@@ -122,7 +124,9 @@ namespace OverStore.Runtime.ObjectRepository.Reader
 		#region IMPL ==
 		public static bool operator == ( ResultSetEnumerator<TItem, TIdentifier> left, ResultSetEnumerator<TItem, TIdentifier> right )
 		{
-			// Calls Equals on left, so a null left operand throws NullReferenceException.
+			// Two nulls are equal; a null left operand equals only a null right one.
+			if ( Object.ReferenceEquals ( left, null ) )
+				return Object.ReferenceEquals ( right, null );
 			return left.Equals ( right );
 		}
 		#endregion
@@ -169,7 +173,9 @@ namespace OverStore.Runtime.ObjectRepository.Reader
 		{
 			try
 			{
-				_Reader.Reset ();
+				// Before the first MoveNext there is no reader, so there is nothing to reset.
+				if ( !Object.ReferenceEquals ( _Reader, null ) )
+					_Reader.Reset ();
 			}
 			catch ( PersistingRuntimeException ore )
 			{

@@ -22,7 +22,8 @@ namespace OverStore.Runtime.Repository.CollectionRepository
     {
         /// <summary>
         /// Collections are tracked by reference rather than by Equals, so two distinct collections
-        /// with equal contents keep separate entries. Only SaveAll reads this registry.
+        /// with equal contents keep separate entries. Reload and Attach write this registry, and
+        /// only SaveAll reads it.
         /// </summary>
         private readonly Dictionary<TCollection, int> _Registry =
             new Dictionary<TCollection, int>(ReferenceEqualityComparer<TCollection>.Instance);
@@ -91,6 +92,7 @@ namespace OverStore.Runtime.Repository.CollectionRepository
         public override void Reload(TCollection collection)
         {
             Debug.Assert(collection != null, "collection != null");
+            _Registry[collection] = 0;
 
             if (_DeferredLoader != null && _DeferredLoader.IsEnabled)
                 _DeferredLoader.LoadOrDelay(collection, ParameterlessReload);
@@ -102,6 +104,7 @@ namespace OverStore.Runtime.Repository.CollectionRepository
         {
             Debug.Assert(collection != null, "collection != null");
             Debug.Assert(parameter != null, "parameter != null");
+            _Registry[collection] = 0;
 
             if (_DeferredLoader != null && _DeferredLoader.IsEnabled)
                 _DeferredLoader.LoadOrDelay(collection, i => ParameterizedReload(i, parameter));
@@ -233,6 +236,7 @@ namespace OverStore.Runtime.Repository.CollectionRepository
         /// </summary>
         public override TCollection Attach(TCollection collection)
         {
+            _Registry[collection] = 0;
             List<TItem> result = _ContentManager.IterateCollection(collection).Select
                 (i => _Provider.Attach(i)).ToList();
             _ContentManager.FillCollection(collection, result);
@@ -252,6 +256,7 @@ namespace OverStore.Runtime.Repository.CollectionRepository
 
         public override TCollection Attach<TParameter>(TCollection collection, TParameter parameter)
         {
+            _Registry[collection] = 0;
             List<TItem> result = _ContentManager.IterateCollection(collection).Select
                 (i => _Provider.Attach(i)).ToList();
             _ContentManager.FillCollection(collection, result);

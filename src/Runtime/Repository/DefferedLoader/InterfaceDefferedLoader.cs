@@ -70,6 +70,8 @@ namespace OverStore.Runtime.Repository.DefferedLoader
 
         private void RegisterForDefferLoading(TInstance instance, Action<TInstance> loadAction)
         {
+            // Removed first, so an instance registered twice still has one handler.
+            instance.LoadingRequired -= OnInstanceLoadingRequired;
             instance.LoadingRequired += OnInstanceLoadingRequired;
 
             TIdentifier identifier = Registry.GetIdentifier(instance);
@@ -98,10 +100,11 @@ namespace OverStore.Runtime.Repository.DefferedLoader
             TIdentifier identifier = Registry.GetIdentifier(instance);
 
             Action<TInstance> loadAction;
-            // The entry is not removed after loading, so IsWaitForLoading still reports true for
+            // The entry is removed before loading, so IsWaitForLoading no longer reports true for
             // this identifier.
             if (_WaitInstances.TryGetValue(identifier, out loadAction))
             {
+                _WaitInstances.Remove(identifier);
                 using (var operationScope = new OperationScope())
                 {
                     loadAction(instance);

@@ -61,10 +61,10 @@ namespace OverStore.Runtime.Repository.Depot
             try
             {
                 var newIdentifier = _IdentifierGenerator.NextIdentifier(instance);
-                // If the second Add throws, the first entry stays, so the two maps can disagree
-                // after a failure.
-                _KeyMap.Add(instance, newIdentifier);
+                // The identity map is written first: if its Add throws, the key map is untouched,
+                // so the two maps still agree after a failure.
                 _IdentityMap.Add(newIdentifier, instance);
+                _KeyMap.Add(instance, newIdentifier);
 
                 return newIdentifier;
             }

@@ -76,11 +76,11 @@ namespace OverStore.Runtime.Repository.ObjectRepository
 		#endregion
 		#region OVERRIDE - AcceptChanges - Instance
 		/// <summary>
-		/// Forwards to Save, the same call used for saving.
+		/// Forwards to the provider's AcceptChanges; nothing is saved.
 		/// </summary>
 		public override void AcceptChanges ( TInstance instance )
 		{
-			_Provider.Save<TRedirectToInstance> ( ( TRedirectToInstance ) instance );
+			_Provider.AcceptChanges<TRedirectToInstance> ( ( TRedirectToInstance ) instance );
 		}
 		#endregion
 		#region OVERRIDE - Delete - Instance

@@ -42,7 +42,7 @@ namespace OverStore.Runtime.ObjectRepository.Depot.IdentifierGenerator
         {
             // A zero increment would hand out the same identifier every time.
             if (TIdentifier.IsZero(increment)) 
-                throw new ArgumentOutOfRangeException("Increment can't be zero.");
+                throw new ArgumentOutOfRangeException("increment", "Increment can't be zero.");
 
             this._CurrentValue = startingValue;
             this._Increment = increment;

@@ -40,9 +40,8 @@ public sealed class DumpCollectionChangesTracker<TCollection, TItem>
 	/// <returns>Returns collection deleted items.</returns>
 	public IEnumerable<TItem> GetDeletedItems(TCollection collection, IEnumerable<TItem> content)
 	{
-		// Current content is indexed by reference; a duplicate reference in the content would make
-		// ToDictionary throw.
-		var innerContent = content.ToDictionary(i => i, i => i, ReferenceEqualityComparer<TItem>.Instance);
+		// Current content is indexed by reference; the same reference may stand in it twice.
+		var innerContent = new HashSet<TItem>(content, ReferenceEqualityComparer<TItem>.Instance);
 
 		// A collection that was never attached or registered yields no deleted items.
 		if (_CollectionRegistry.TryGetValue(collection, out var collectionRegistry))
@@ -51,7 +50,7 @@ public sealed class DumpCollectionChangesTracker<TCollection, TItem>
 			// content. For example, registered {a, b, c} with content {a, c} yields b.
 			foreach (var item in collectionRegistry.Keys)
 			{
-				if (innerContent.ContainsKey(item))
+				if (innerContent.Contains(item))
 				{
 					continue;
 				}
@@ -81,13 +80,7 @@ public sealed class DumpCollectionChangesTracker<TCollection, TItem>
 		Debug.Assert((object)getContent != null, "GetContent delegate is null.");
 		Debug.Assert((object)getDeletedItems != null, "GetDeletedItems delegate is null.");
 
-		// Attaching an already tracked collection keeps its existing registry, so a second attach
-		// does not reset the tracked items.
-		if (_CollectionRegistry.ContainsKey(collection))
-		{
-			return;
-		}
-
+		// Attaching an already tracked collection rebuilds its registry from the content given now.
 		if (!_CollectionRegistry.TryGetValue(collection, out var registryDictionary))
 		{
 			registryDictionary = new(ReferenceEqualityComparer<TItem>.Instance);

@@ -25,7 +25,7 @@ namespace OverStore.Runtime.Repository.Depot.IdentifierGenerator
             // Zero is rejected because every identifier would then be the same. A negative
             // increment is allowed and counts down.
             if (increment == 0)
-                throw new ArgumentOutOfRangeException("Increment can't be zero.");
+                throw new ArgumentOutOfRangeException("increment", "Increment can't be zero.");
             _CurrentValue = startingValue;
             _Increment = increment;
         }

@@ -10,7 +10,7 @@ namespace OverStore.Runtime.Repository.ObjectRepository.DataComparer
     {
         #region IDataComparer<TInstance> Members
 
-        bool IDataComparer<TInstance>.AreDifferent(TInstance instance, ITypedRecord data)
+        bool IDataComparer<TInstance>.AreDifferent(TInstance instance, TypedRecord data)
         {
             return true;
         }

@@ -11,7 +11,7 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot
     public sealed class DummyDepot<TInstance>: IDepot<TInstance, int>
         where TInstance: class
     {
-        private readonly IDepot<TInstance, int> _InnerDepot;
+        private readonly Depot<TInstance, int> _InnerDepot;
 
         private static void EmptyApplyIdentifier(TInstance instance, int identifier)
         {
@@ -64,7 +64,7 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot
 
         public IEnumerable<TInstance> GetRegisteredObjects()
         {
-            return _InnerDepot.GetRegisteredObjects();
+            return _InnerDepot.RegisteredObjects();
         }
 
         public bool IsInstanceRegistered(TInstance instance)

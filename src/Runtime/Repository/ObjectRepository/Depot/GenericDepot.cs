@@ -71,7 +71,8 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot
 			TIdentifier tentativeIdentifier;
 
 			// An unregistered instance is registered on first request with a freshly generated
-			// identifier; a generated duplicate makes the identity map add throw.
+			// identifier; a generated duplicate makes the identity map add throw before the key
+			// map is written.
 			if ( _KeyMap.TryGetValue ( instance, out tentativeIdentifier ) )
 			{
 				return tentativeIdentifier;
@@ -79,8 +80,8 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot
 			else
 			{
 				TIdentifier identifier = _IdentifierGenerator.NextIdentifier ( instance );
-				_KeyMap.Add ( instance, identifier );
 				_IdentityMap.Add ( identifier, instance );
+				_KeyMap.Add ( instance, identifier );
 				return identifier;
 			}
 		}

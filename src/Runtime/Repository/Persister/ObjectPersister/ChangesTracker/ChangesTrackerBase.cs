@@ -132,7 +132,7 @@ namespace OverStore.Runtime.Repository.Persister.ObjectPersister.ChangesTracker
                 // yields MarkedAsDeleted.
                 if (!_InstanceStates.ContainsKey(identifier))
                     _InstanceStates[identifier] = InstanceState.MarkedAsDeleted;
-                else if (_InstanceStates[identifier] == InstanceState.New)
+                else if (_InstanceStates[identifier] == InstanceState.New || _InstanceStates[identifier] == InstanceState.Transient)
                     _InstanceStates[identifier] = InstanceState.Transient;
                 else
                     _InstanceStates[identifier] = InstanceState.MarkedAsDeleted;
