@@ -212,6 +212,31 @@ namespace OverStore.Tests.Configuration
         }
 
         [Fact]
+        public void IncrementalDepotCountsPastTheInt32Range()
+        {
+            var configuration = Connect(OverStoreFluent.Configure())
+                .CustomClassRepository<Label, long>()
+                .NoCallback()
+                .EagerLoading()
+                .DelegateDepot()
+                    .CreateInstance(() => new Label())
+                    .StoreIdentifier(l => l.Id, (l, id) => l.Id = id)
+                    .Incremental(int.MaxValue, 1L)
+                    .EndDepot()
+                .WithMapper(Component.Mapper.Reflection<Label>())
+                .CommandsFromTable(false, Component.CreateTable("Label").Key<long>("Id").NullableColumn<string>("Text"))
+                .NoAttachingSupport()
+                .EndObjectRepository()
+                .End();
+            using (var session = configuration.CreateSession())
+            {
+                var label = new Label { Text = "wide" };
+                session.Add(label);
+                Assert.Equal(2147483648L, label.Id);
+            }
+        }
+
+        [Fact]
         public void ReflectionMapperReadsAndWritesProperties()
         {
             var configuration = Connect(OverStoreFluent.Configure())

@@ -18,6 +18,7 @@ using OverStore.Runtime;
 using OverStore.Runtime.ObjectRepository.CallbackManager;
 using OverStore.Runtime.ObjectRepository.DeferredLoader;
 using OverStore.Runtime.ObjectRepository.ErrorTransformer;
+using OverStore.Runtime.ObjectRepository.Reader;
 using OverStore.Runtime.OverStoreContext;
 using OverStore.Runtime.Storage;
 using Xunit;
@@ -93,6 +94,10 @@ namespace OverStore.Tests.ObjectRepository
 
                 var found = session.CreateReader<Person, NameFilter>(new NameFilter { Prefix = "A" }).Single();
                 Assert.Same(all[0], found);
+
+                var rows = (ResultSetEnumerator<Person, int>)session.CreateReader<Person>().GetEnumerator();
+                Assert.False(rows == null);
+                Assert.False(null == rows);
 
                 var error = Assert.Throws<PersistingRuntimeException>(() => session.CreateReader<Person, string>("A"));
                 Assert.Contains("System.String", error.Message);

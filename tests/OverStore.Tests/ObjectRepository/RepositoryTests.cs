@@ -232,6 +232,18 @@ namespace OverStore.Tests.ObjectRepository
             }
             Assert.Equal(0L, Count("Person WHERE Id = 1"));
             Assert.Equal(0L, Count("Audit"));
+
+            // Deleted twice, a new instance is still new, and adding it again inserts it.
+            using (var session = _Factory.CreateSession())
+            {
+                var cid = new Person { Name = "Cid" };
+                session.Add(cid);
+                session.MarkAsDeleted(cid);
+                session.MarkAsDeleted(cid);
+                session.Add(cid);
+                session.Save(cid);
+            }
+            Assert.Equal(1L, Count("Person WHERE Name = 'Cid'"));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using Microsoft.Data.Sqlite;
 using OverStore.Configuration.Builder.Fluent;
 using OverStore.Configuration.Components;
 using OverStore.Runtime;
+using OverStore.Runtime.PersistenceServiceProvider;
 using OverStore.Runtime.Storage;
 using OverStore.Sql;
 using OverStore.Stubs;
@@ -128,6 +129,47 @@ namespace OverStore.Tests.ObjectRepository
                 Assert.Null(side.City);
                 Assert.Equal(4000, side.Zip);
             }
+        }
+
+        [Fact]
+        public void ReferenceOfTheWizardIsSavedBeforeItsOwnerAndAMissingOneLoadsAsNull()
+        {
+            var configuration = OverStoreFluent.Configure()
+                .NoLogging()
+                .ConnectToDatabase<SqlServerIdentitySqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, new SqlServerFormatting())
+                .MapClassToTable<City, int>("City")
+                    .MapDbGeneratedKey("Id", c => c.Id, (c, id) => c.Id = id, Component.IdentifierGenerator.Seq<City>(0, -1))
+                    .MapScalarValue("Name", c => c.Name, (c, name) => c.Name = name)
+                    .EndTableMapping()
+                .CustomClassRepository<Street, int>()
+                .Hierarchy()
+                    .Reference(s => s.City)
+                    .EndHierarchy()
+                .EagerLoading()
+                .WithDepot(Component.Depot.WithInternalKey<Street, int>("Id"))
+                .MapUsingDelegate()
+                    .GetObjectDataUsing((s, name, registry) =>
+                        name == "Id" || name == "orig__Id" ? registry.GetIdentifier<Street, int>(s) : name == "Name" ? s.Name : name == "CityId" ? registry.GetIdentifier<City, int>(s.City) : Missing.Value)
+                    .ApplyDataUsing((data, s, registry) =>
+                    {
+                        s.Name = data.GetString("Name");
+                        if (s.City == null)
+                            s.City = registry.GetInstance<City, int>((int?)Convert.ToInt32(data.GetValue("CityId")));
+                    })
+                .CommandsFromTable(false, Component.CreateTable("Street").Key<int>("Id").Column<string>("Name").Column<int>("CityId"))
+                .EndObjectRepository()
+                .End();
+            using (var session = configuration.CreateSession())
+            {
+                var harbour = new Street { Id = 5, Name = "Harbour", City = new City { Name = "Bergen" } };
+                session.Add(harbour);
+                session.Save(harbour);
+            }
+            Assert.Equal(2L, _Database.Scalar("SELECT CityId FROM Street WHERE Id = 5"));
+
+            _Database.Execute("INSERT INTO Street VALUES (6, 'Nowhere', 99, NULL)");
+            using (var session = configuration.CreateSession())
+                Assert.Null(session.GetByIdentifier<Street, int>(6).City);
         }
 
         [Fact]

@@ -11,6 +11,19 @@ using Xunit;
 
 namespace OverStore.Tests.Storage
 {
+    /// <summary>
+    /// SQLite connection that keeps every instance made, so a test can see which are still open.
+    /// </summary>
+    public sealed class TrackedSqliteConnection : SqliteConnection
+    {
+        public static readonly List<TrackedSqliteConnection> Created = new List<TrackedSqliteConnection>();
+
+        public TrackedSqliteConnection()
+        {
+            Created.Add(this);
+        }
+    }
+
     public class AdoNetStorageTests : IDisposable
     {
         private readonly TestDatabase _Database = new TestDatabase(
@@ -44,7 +57,7 @@ namespace OverStore.Tests.Storage
         [Fact]
         public void ScopeCommitsWhenCompletedAndRollsBackOtherwise()
         {
-            using (var storage = CreateStorage())
+            using (var storage = new AdoNetStorage<TrackedSqliteConnection>(_Database.ConnectionString, ProcessOpenedReadersMode.ForciblyCloseReaders, null, new SqlServerFormatting(), new OperationScopeManager()))
             {
                 int affected;
                 using (var scope = storage.OpenScope())
@@ -57,6 +70,9 @@ namespace OverStore.Tests.Storage
                 {
                     storage.Execute(Insert, Values(5, "five"), out affected);
                 }
+                // Each scope closes its connection when it exits.
+                Assert.Equal(2, TrackedSqliteConnection.Created.Count);
+                Assert.All(TrackedSqliteConnection.Created, c => Assert.Equal(ConnectionState.Closed, c.State));
             }
             Assert.Equal(1L, _Database.Scalar("SELECT COUNT(*) FROM Item WHERE Id = 4"));
             Assert.Equal(0L, _Database.Scalar("SELECT COUNT(*) FROM Item WHERE Id = 5"));
