@@ -126,17 +126,17 @@ namespace OverStore
         {
             // Each name is compared only with the names after it. For three names that means pairs
             // (0,1), (0,2) and (1,2).
-            for(int importantIndex = 0; importantIndex < names.Length; importantIndex++)
+            for(int firstIndex = 0; firstIndex < names.Length; firstIndex++)
             {
                 //Check !nulls
-                if(string.IsNullOrEmpty(names[importantIndex]))
-                    throw new ArgumentNullException(string.Format("Name at index {0} is null or empty", importantIndex));
+                if(string.IsNullOrEmpty(names[firstIndex]))
+                    throw new ArgumentNullException(string.Format("Name at index {0} is null or empty", firstIndex));
                 //Check equality of names
-                for(int secondIndex = importantIndex + 1; secondIndex < names.Length; secondIndex++)
-                    if(StringComparer.OrdinalIgnoreCase.Equals(names[importantIndex], names[secondIndex]))
+                for(int secondIndex = firstIndex + 1; secondIndex < names.Length; secondIndex++)
+                    if(StringComparer.OrdinalIgnoreCase.Equals(names[firstIndex], names[secondIndex]))
                         throw new ArgumentException(
-                            string.Format("Names at index {0} and {1} are equal [{2}]", importantIndex, secondIndex,
-                                          names[importantIndex]));
+                            string.Format("Names at index {0} and {1} are equal [{2}]", firstIndex, secondIndex,
+                                          names[firstIndex]));
             }
         }
 

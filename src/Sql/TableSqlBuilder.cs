@@ -273,10 +273,10 @@ namespace OverStore.Sql {
 								t.TypeId.Replace ("'", "''"), 
 								options.Column (discriminatorFieldName)) }
 				.Concat (
-				columnsSet.Select  (_c  => t.Columns.Any(
-											__tc => StringComparer.OrdinalIgnoreCase.Equals (__tc.Name, _c))
-										? options.Column (_c) :  "NULL AS " + options.Column (_c)
-                    )).JoinToString(", ", __item => __item);
+				columnsSet.Select  (columnName  => t.Columns.Any(
+											column => StringComparer.OrdinalIgnoreCase.Equals (column.Name, columnName))
+										? options.Column (columnName) :  "NULL AS " + options.Column (columnName)
+                    )).JoinToString(", ", item => item);
 			
 
 			// Every branch compares its own key column with the same parameter, so one parameter
@@ -374,10 +374,10 @@ namespace OverStore.Sql {
 
 			string paramName = column.ResultSetName;
 
-			KeyBase keyComlumn = column as KeyBase;
+			KeyBase keyColumn = column as KeyBase;
 
-			if (keyComlumn != null) 
-				paramName = keyComlumn.OriginalIdentifierName;
+			if (keyColumn != null) 
+				paramName = keyColumn.OriginalIdentifierName;
 
 			return string.Format(CultureInfo.InvariantCulture, "{0} = {1}", FormatColumn(table, column, options), options.Parameter(paramName));
 		}
