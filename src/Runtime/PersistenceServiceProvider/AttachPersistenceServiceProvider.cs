@@ -136,8 +136,7 @@ namespace OverStore.Runtime.PersistenceServiceProvider
         private TInstance AttachInstance<TInstance>(TInstance instance)
             where TInstance : class
         {
-            TInstance attachedInstance = _OriginalProvider.Attach(instance);
-            return attachedInstance;
+            return _OriginalProvider.Attach(instance);
         }
     }
 }

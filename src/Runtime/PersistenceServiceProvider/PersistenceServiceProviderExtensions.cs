@@ -52,7 +52,7 @@ namespace OverStore.Runtime.PersistenceServiceProvider
 
             // A missing id short-circuits to null, so the registry is only asked about real
             // identifier values.
-            if (!id.HasValue || !id.HasValue)
+            if (!id.HasValue)
                 return null;
 
             // The registry is queried with the unwrapped value. Per the summary, an id with no

@@ -219,18 +219,18 @@ namespace OverStore.Runtime.Storage
             case AdoCommandResultType.MergePreferResultSet:
             case AdoCommandResultType.MergePreferOutputParameters:
               {
-                TypedRecord readers = null;
+                TypedRecord resultSet = null;
                 using (var reader = command.ExecuteReader())
                 {
-                  readers = ReadFirst(reader, out rowsAffected);
+                  resultSet = ReadFirst(reader, out rowsAffected);
                 }
                 switch (ResultGettingType)
                 {
                   case AdoCommandResultType.MergePreferResultSet:
                     // The first record in the composite takes precedence for shared names.
-                    return new CompositeRecord(readers, RecordFromParameters(command));
+                    return new CompositeRecord(resultSet, RecordFromParameters(command));
                   case AdoCommandResultType.MergePreferOutputParameters:
-                    return new CompositeRecord(RecordFromParameters(command), readers);
+                    return new CompositeRecord(RecordFromParameters(command), resultSet);
                   default:
                     throw new NotSupportedException("Error in result getting type.");
                 } 
