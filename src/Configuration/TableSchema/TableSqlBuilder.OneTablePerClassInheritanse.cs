@@ -77,16 +77,16 @@ namespace OverStore.Configuration.TableSchema
             // missing in the table; the selects are joined with UNION.
             IEnumerable<string> selectsCollection =
                  from t in tables
-                 let sel = "SELECT {0} FROM {1} WHERE {2}"
+                 let selectFormat = "SELECT {0} FROM {1} WHERE {2}"
                  let subselects =
                     new[] { String.Format("'{0}' AS {1}", t.TypeId, options.Escape(discriminatorFieldName)) }
                     .Concat(
                         from c in distinctColumns
-                        select t.Columns.Any(__tc => StringComparer.OrdinalIgnoreCase.Equals(__tc.Name, c))
+                        select t.Columns.Any(column => StringComparer.OrdinalIgnoreCase.Equals(column.Name, c))
                                ? options.Escape(c) : "NULL AS " + options.Escape(c)
                     )
-                 select String.Format(sel,
-                                subselects.JoinToString(", ", __item => __item),
+                 select String.Format(selectFormat,
+                                subselects.JoinToString(", ", item => item),
                                 options.Escape(t.Name),
                                 String.Format("{0} = {1}", options.Escape(t.KeyColumns().First().Name), options.ToParameter(primaryKeyParameterName))
                       );
