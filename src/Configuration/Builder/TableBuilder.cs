@@ -85,8 +85,7 @@ namespace OverStore.Configuration.Builder
         {
             // Hands control back to the outer step, which keeps this builder so it can read the
             // table later.
-            var previousStep = new TPreviousStep { PreviousStep = this };
-            return previousStep;
+            return new TPreviousStep { PreviousStep = this };
         }
 
         internal Table GetTable()

@@ -87,8 +87,7 @@ public abstract class MapperBase<TInstance>
 	{
 		// A shallow copy: each component gets its own mapper object, but reference fields are
 		// shared with this configuration.
-		var newInstance = (MapperBase<TInstance>)MemberwiseClone();
-		return newInstance;
+		return (MapperBase<TInstance>)MemberwiseClone();
 	}
 
 	private class InternalRecord : Record

@@ -133,13 +133,11 @@ namespace OverStore.Configuration.PublicContract
                 .Where(p => p != null)
                 .ToList();
 
-            var contract = new Contract()
+            return new Contract()
             {
                 Type = type,
                 Elements = elements
             };
-
-            return contract;
         }
 
         #endregion

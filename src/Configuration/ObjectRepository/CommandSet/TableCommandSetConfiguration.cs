@@ -131,12 +131,12 @@ namespace OverStore.Configuration.ObjectRepository.CommandSet
 			// True means the discriminator name is set but no column matches it, which is an
 			// error; the null fallback never applies because the name was already checked as
 			// non-empty.
-			var typeDiscVlidity = TableSchema != null && !string.IsNullOrEmpty(TableSchema.TypeDiscriminatorColumnName) && !TableSchema.Columns.Any(c => StringComparer.OrdinalIgnoreCase.Equals(c.Name, TableSchema.TypeDiscriminatorColumnName ?? String.Empty));
+			var typeDiscriminatorColumnMissing = TableSchema != null && !string.IsNullOrEmpty(TableSchema.TypeDiscriminatorColumnName) && !TableSchema.Columns.Any(c => StringComparer.OrdinalIgnoreCase.Equals(c.Name, TableSchema.TypeDiscriminatorColumnName ?? String.Empty));
 			return new ValidationResult(this)
 				.AddError(TableSchema == null, "Table Schema is missing")
 				.AddError(SqlFormatting == null, "SqlFormattingOptions is missing")
 				.AddError((TableSchema != null && !TableSchema.Columns.Any(c => c.ColumnType == ColumnType.PrimaryKey)), "No Primary keys defined in TableSchema")
-				.AddError(typeDiscVlidity, "Type Discriminator Column {0} is not found in table {1}",
+				.AddError(typeDiscriminatorColumnMissing, "Type Discriminator Column {0} is not found in table {1}",
 					TableSchema != null ? TableSchema.TypeDiscriminatorColumnName : null,
 					TableSchema != null ? TableSchema.Name : null)
 				.ValidateToNestedResult(CustomDelete)
@@ -152,7 +152,7 @@ namespace OverStore.Configuration.ObjectRepository.CommandSet
 		{
 			if (column == null) throw new ArgumentNullException("column");
 			if (string.IsNullOrEmpty(name)) throw new ArgumentNullException("name");
-			var parameter = new AdoNetParameter()
+			return new AdoNetParameter()
 			{
 				AllowNull = column.AllowNull,
 				DataType = column.OverrideDatabaseType ?? SqlFormatting.ToDatabaseType(column.ClrType),
@@ -160,7 +160,6 @@ namespace OverStore.Configuration.ObjectRepository.CommandSet
 				Name = name,
 				ErrorMessage = column.ErrorMessage
 			};
-			return parameter;
 		}
 		private AdoNetCommandBase CreateSelectCommand(ILogger logger)
 		{

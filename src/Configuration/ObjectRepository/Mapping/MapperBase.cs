@@ -143,8 +143,7 @@ namespace OverStore.Configuration.ObjectRepository.Mapping
     {
       // The clone is shallow, so reference fields of a derived mapper are shared between the
       // configuration and every component created from it.
-      var result = (MapperBase<TInstance>)MemberwiseClone();
-      return result;
+      return (MapperBase<TInstance>)MemberwiseClone();
     }
   }
 }
