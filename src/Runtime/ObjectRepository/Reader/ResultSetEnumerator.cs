@@ -195,8 +195,7 @@ namespace OverStore.Runtime.ObjectRepository.Reader
 				return false;
 			if ( !Object.ReferenceEquals ( obj.GetType (), typeof ( ResultSetEnumerator<TItem, TIdentifier> ) ) )
 				return false;
-			var OtherItem = ( ResultSetEnumerator<TItem, TIdentifier> ) obj;
-			return Equals ( OtherItem );
+			return Equals ( ( ResultSetEnumerator<TItem, TIdentifier> ) obj );
 		}
 		#endregion
 		#region IMPL - Object - GetHashCode

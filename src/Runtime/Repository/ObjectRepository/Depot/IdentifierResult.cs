@@ -72,8 +72,7 @@ namespace OverStore.Runtime.Repository.ObjectRepository.Depot
             // Exact type match is required; because the class is sealed this only excludes other
             // types.
             if (GetType() != obj.GetType()) return false;
-            var x = (IdentifierResult<TIdentifier>)obj;
-            return Equals(x);
+            return Equals((IdentifierResult<TIdentifier>)obj);
         }
 
         public override int GetHashCode()
