@@ -148,20 +148,20 @@ namespace OverStore.Configuration.DefaultBuilder
             // Generic types are rejected before the public contract is read from the type.
             if (type.IsGenericType)
                 throw new InvalidOperationException(String.Format("Type {0} is generic. Unable to get table tableName for type", type));            
-            var c = TypeContract.GetPublicContract(type);
+            var contract = TypeContract.GetPublicContract(type);
 
-            var t = c.CreateTable(tableName, identifierName);
+            var table = contract.CreateTable(tableName, identifierName);
 
             // The SQL depends on the current UseResultSetForObjectConstruction value. Set that
             // flag before calling this, because changing it afterwards does not rebuild the
             // command.
-            var r = readVariant.UseResultSetForObjectConstruction ?
-                readVariant.WithCommand(AdoNet.SqlCommand(TableSqlBuilder.CreateSelectAllStatement(t, options))) :
-                readVariant.WithCommand(AdoNet.SqlCommand(TableSqlBuilder.CreateSelectAllKeysStatement(t, options)));
+            var configuredVariant = readVariant.UseResultSetForObjectConstruction ?
+                readVariant.WithCommand(AdoNet.SqlCommand(TableSqlBuilder.CreateSelectAllStatement(table, options))) :
+                readVariant.WithCommand(AdoNet.SqlCommand(TableSqlBuilder.CreateSelectAllKeysStatement(table, options)));
 
             //this is actually only option which makes sense:
-            r.IdentifierProvider = New.Identifier.Scalar<TItemIdentifier>(identifierName);
-            return r;
+            configuredVariant.IdentifierProvider = New.Identifier.Scalar<TItemIdentifier>(identifierName);
+            return configuredVariant;
         }
     }
 }

@@ -245,7 +245,7 @@ namespace OverStore.Configuration.Builder.Fluent {
             // If the hierarchy gives no callbacks, either null or an empty sequence, the result is
             // the same as NoCallback. A composite manager is built only when there is at least one
             // callback.
-            var p =
+            var parameters =
                 new ObjectStructure<TInstance, ObjectRepositoryBuilder<TInstance, TIdentifier>.DeferredLoaderStep>.
                     Params
                     (callbacks =>
@@ -258,7 +258,7 @@ namespace OverStore.Configuration.Builder.Fluent {
                         step.NoCallback());
             // Nothing is applied to the step until the returned structure step completes and calls
             // the delegate.
-            return new ObjectStructure<TInstance, ObjectRepositoryBuilder<TInstance, TIdentifier>.DeferredLoaderStep>.ObjectStructureStep(p);
+            return new ObjectStructure<TInstance, ObjectRepositoryBuilder<TInstance, TIdentifier>.DeferredLoaderStep>.ObjectStructureStep(parameters);
         }
 
         /// <summary>
